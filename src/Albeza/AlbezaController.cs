@@ -4,16 +4,11 @@ using System.IO;
 using System.Linq;
 using AppsFlyerSDK;
 using Facebook.Unity;
-using Facebook.Unity.Settings;
 using Firebase.Messaging;
 using Five;
 using Five.Module;
 using Five.Module.Launcher;
 using Albeza.UI;
-using Ionic.Zlib;
-using MBS;
-using MBS.MiniJSON;
-using Mkey;
 #if UNITY_IOS && !UNITY_EDITOR
 #endif
 #if UNITY_ANDROID || UNITY_IPHONE

@@ -125,7 +125,7 @@ namespace Albeza
             return SecurePrefs.GetLong(TrackerPrefix + key);
         }
 
-        public static long AddOrder(string key, long amount)
+        public static long AddOrder(string key, long amount = 1)
         {
             return SecurePrefs.AddLong(TrackerPrefix + key, amount);
         }

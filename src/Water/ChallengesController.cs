@@ -24,7 +24,7 @@ namespace Water
             // e.g. current 4 of 10 reads "3/10".
             this.dontDropText.text = (AppController.Instance.GetLevelCurrent("dont_drop") - 1) + "/" + AppController.Instance.GetLevelCount("dont_drop");
             this.dontDropCompleted.gameObject.SetActive(AppController.Instance.IsChallengeCompleted("dont_drop"));
-            this.flipText.text = AppController.Instance.GetLevelStars("flip").ToString();
+            this.flipText.text = AppController.Instance.GetLevelStars("flip", 1).ToString();
             this.turnOnText.text = (AppController.Instance.GetLevelCurrent("turn_on") - 1) + "/" + AppController.Instance.GetLevelCount("turn_on");
         }
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using Five;
 using Albeza;
-using Albeza.UI.CrossPromo;
+using static Albeza.UI.CrossPromo;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;

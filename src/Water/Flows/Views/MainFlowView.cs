@@ -309,7 +309,7 @@ namespace Water.Flows.Views
 				// This local shadows the field of the same name; the field is only written through
 				// "this." further down.
 				var freePrizeType = Five.Singleton<AppController>.Instance.GetCurrentFreePrizeType();
-				if(freePrizeType == AppController.FreePrizeType.SpinWheel) {
+				if(freePrizeType == AppController.FreePrizeType.Gacha) {
 					buttonFreePrize = buttonGacha;
 					Five.SecurePrefs.AddLong("tracker_spinwheel_icon", 1);
 				} else if(freePrizeType == AppController.FreePrizeType.GachaBall) {
