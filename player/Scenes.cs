@@ -66,7 +66,6 @@ namespace Player
             albeza.onSecurePrefsInitialized.AddPersistentListener(app, "OnSecurePrefsInitialized");
             albeza.onButtonExClicked.AddPersistentListener(app, "OnButtonExClicked");
 
-            Add<Tracker>("Tracker");
             Add<EventSystem>("EventSystem");
 
             var fade = Canvas("PanelFade");

@@ -74,7 +74,7 @@ namespace UnityEngine
         // Solver state for the current step; angles in radians.
         internal bool live, dynamic, touching;
         internal float px, py, angle, cos = 1, sin, vx, vy, w, invMass, invInertia;
-        internal float startX, startY, startAngle, restTime, area, second;
+        internal float startX, startY, startAngle, restTime, area, second, extent;
         internal int lastStep = -2;
 
         public RigidbodyType2D bodyType { get => m_BodyType; set => m_BodyType = value; }
@@ -206,10 +206,15 @@ namespace UnityEngine
 
     internal struct Contact2D
     {
-        public int a, b;
+        public int a, b, pair;
         public Manifold2D m;
         public float r1ax, r1ay, r1bx, r1by, k1n, k1t, acc1n, acc1t;
         public float r2ax, r2ay, r2bx, r2by, k2n, k2t, acc2n, acc2t;
+    }
+
+    internal struct Warm2D
+    {
+        public float n1, t1, n2, t2;
     }
 
     internal struct Touch2D
@@ -226,7 +231,7 @@ namespace UnityEngine
         const float Slop = 0.002f;           // allowed penetration, keeps resting contacts alive
         const float Friction = 0.15f;        // Coulomb-like bound on the tangential impulse
         const float ContactSpinDamping = 4f; // per second, while touching
-        const float RestSpeed = 0.05f, RestSpin = 5f * Mathf.Deg2Rad, RestTime = 0.1f;
+        const float RestSpeed = 0.1f, RestTime = 0.1f;
 
         static readonly List<Rigidbody2D> allBodies = new List<Rigidbody2D>();
         static readonly List<Collider2D> allColliders = new List<Collider2D>();
@@ -238,6 +243,10 @@ namespace UnityEngine
         static int contactCount;
         static int[] order = new int[256], pairs = new int[1024];
         static int pairCount;
+        // Impulses kept from the last sub-step to start the next one (warm start), per pair.
+        static Warm2D[] pairWarm = new Warm2D[512];
+        static long[] pairKeys = new long[512];
+        static readonly Dictionary<long, Warm2D> warm = new Dictionary<long, Warm2D>();
         static float[] keys = new float[256];
         static Dictionary<long, Touch2D> touches = new Dictionary<long, Touch2D>(), lastTouches = new Dictionary<long, Touch2D>();
         static readonly Dictionary<(Type, string), bool> receivers = new Dictionary<(Type, string), bool>();
@@ -279,28 +288,49 @@ namespace UnityEngine
         {
             s = default;
             s.col = col;
-            var t = col.transform;
-            var q = t.rotation;
-            var scale = t.lossyScale;
-            var pos = t.position;
-            float a = Angle(q), ux = (float)Math.Cos(a), uy = (float)Math.Sin(a);
-            float ox = col.offset.x * scale.x, oy = col.offset.y * scale.y;
+            Pose(col.transform, out var px, out var py, out var ux, out var uy, out var sx, out var sy);
+            float ox = col.offset.x * sx, oy = col.offset.y * sy;
             s.ux = ux;
             s.uy = uy;
-            s.cx = pos.x + ux * ox - uy * oy;
-            s.cy = pos.y + uy * ox + ux * oy;
+            s.cx = px + ux * ox - uy * oy;
+            s.cy = py + uy * ox + ux * oy;
             if (col is CircleCollider2D circle)
             {
                 s.circle = true;
-                s.hx = s.hy = circle.radius * Math.Max(Math.Abs(scale.x), Math.Abs(scale.y));
+                s.hx = s.hy = circle.radius * Math.Max(Math.Abs(sx), Math.Abs(sy));
             }
             else
             {
                 var size = ((BoxCollider2D)col).size;
-                s.hx = Math.Abs(size.x * scale.x) * 0.5f;
-                s.hy = Math.Abs(size.y * scale.y) * 0.5f;
+                s.hx = Math.Abs(size.x * sx) * 0.5f;
+                s.hy = Math.Abs(size.y * sy) * 0.5f;
             }
             Bound(ref s, 0);
+        }
+
+        /// <summary>A transform's world position, x axis (c, s) and scale in the plane, in one walk up.</summary>
+        static void Pose(Transform t, out float px, out float py, out float c, out float s, out float sx, out float sy)
+        {
+            var q = t.m_LocalRotation;
+            var lp = t.m_LocalPosition;
+            var ls = t.m_LocalScale;
+            float lc = 1 - 2 * (q.y * q.y + q.z * q.z), lsn = 2 * (q.x * q.y + q.w * q.z);
+            float len = (float)Math.Sqrt(lc * lc + lsn * lsn);
+            if (len > 1e-6f) { lc /= len; lsn /= len; }
+            else { lc = 1; lsn = 0; }
+            if (t.m_parent == null)
+            {
+                px = lp.x; py = lp.y; c = lc; s = lsn; sx = ls.x; sy = ls.y;
+                return;
+            }
+            Pose(t.m_parent, out var ppx, out var ppy, out var pc, out var ps, out var psx, out var psy);
+            float lx = lp.x * psx, ly = lp.y * psy;
+            px = ppx + pc * lx - ps * ly;
+            py = ppy + ps * lx + pc * ly;
+            c = pc * lc - ps * lsn;
+            s = ps * lc + pc * lsn;
+            sx = psx * ls.x;
+            sy = psy * ls.y;
         }
 
         static void Bound(ref Shape2D s, float margin)
@@ -592,13 +622,10 @@ namespace UnityEngine
                 if (!rb.live) continue;
                 if (rb.lastStep != stepCount - 1) rb.restTime = 0;
                 rb.lastStep = stepCount;
-                var t = rb.transform;
-                var p = t.position;
-                rb.px = rb.startX = p.x;
-                rb.py = rb.startY = p.y;
-                rb.angle = rb.startAngle = Angle(t.rotation);
-                rb.cos = (float)Math.Cos(rb.angle);
-                rb.sin = (float)Math.Sin(rb.angle);
+                Pose(rb.transform, out rb.px, out rb.py, out rb.cos, out rb.sin, out _, out _);
+                rb.startX = rb.px;
+                rb.startY = rb.py;
+                rb.angle = rb.startAngle = (float)Math.Atan2(rb.sin, rb.cos);
                 rb.dynamic = rb.m_BodyType == RigidbodyType2D.Dynamic;
                 bool moving = rb.m_BodyType != RigidbodyType2D.Static;
                 rb.vx = moving ? rb.m_Velocity.x : 0;
@@ -606,7 +633,7 @@ namespace UnityEngine
                 rb.w = moving ? rb.m_AngularVelocity * Mathf.Deg2Rad : 0;
                 rb.invMass = rb.dynamic ? 1f / rb.m_Mass : 0;
                 rb.invInertia = 0;
-                rb.area = rb.second = 0;
+                rb.area = rb.second = rb.extent = 0;
                 rb.touching = false;
                 bodies.Add(rb);
             }
@@ -635,7 +662,9 @@ namespace UnityEngine
                 s.ly = -dx * body.sin + dy * body.cos;
                 s.lux = s.ux * body.cos + s.uy * body.sin;
                 s.luy = -s.ux * body.sin + s.uy * body.cos;
-                if (body.dynamic) AddMass(ref s, dx, dy, ref body.area, ref body.second);
+                if (!body.dynamic) continue;
+                AddMass(ref s, dx, dy, ref body.area, ref body.second);
+                body.extent = Math.Max(body.extent, (float)Math.Sqrt(dx * dx + dy * dy) + Math.Max(s.hx, s.hy));
             }
             allColliders.RemoveRange(n, allColliders.Count - n);
 
@@ -736,9 +765,17 @@ namespace UnityEngine
                     ref var b = ref shapes[ib];
                     if (b.minX > a.maxX) break;
                     if (b.minY > a.maxY || b.maxY < a.minY || a.body == b.body || !(a.body.dynamic || b.body.dynamic)) continue;
-                    if (pairCount * 2 == pairs.Length) Array.Resize(ref pairs, pairs.Length * 2);
+                    if (pairCount == pairKeys.Length)
+                    {
+                        Array.Resize(ref pairs, pairCount * 4);
+                        Array.Resize(ref pairKeys, pairCount * 2);
+                        Array.Resize(ref pairWarm, pairCount * 2);
+                    }
                     pairs[pairCount * 2] = ia;
                     pairs[pairCount * 2 + 1] = ib;
+                    long key = Key(a.col, b.col);
+                    pairKeys[pairCount] = key;
+                    warm.TryGetValue(key, out pairWarm[pairCount]);
                     pairCount++;
                 }
             }
@@ -753,14 +790,27 @@ namespace UnityEngine
                 int ia = pairs[i * 2], ib = pairs[i * 2 + 1];
                 ref var a = ref shapes[ia];
                 ref var b = ref shapes[ib];
-                if (b.minX > a.maxX || b.maxX < a.minX || b.minY > a.maxY || b.maxY < a.minY) continue;
-                if (!Collide(ref a, a.cx, a.cy, ref b, b.cx, b.cy, Margin, out var m)) continue;
+                if (b.minX > a.maxX || b.maxX < a.minX || b.minY > a.maxY || b.maxY < a.minY ||
+                    !Collide(ref a, a.cx, a.cy, ref b, b.cx, b.cy, Margin, out var m))
+                {
+                    pairWarm[i] = default;
+                    continue;
+                }
                 if (contactCount == contacts.Length) Array.Resize(ref contacts, contactCount * 2);
                 ref var c = ref contacts[contactCount++];
                 c = default;
                 c.a = ia;
                 c.b = ib;
+                c.pair = i;
                 c.m = m;
+                var ws = pairWarm[i];
+                c.acc1n = ws.n1;
+                c.acc1t = ws.t1;
+                if (m.count == 2)
+                {
+                    c.acc2n = ws.n2;
+                    c.acc2t = ws.t2;
+                }
                 a.body.touching = true;
                 b.body.touching = true;
                 Record(ref a, ref b, ref m);
@@ -771,8 +821,7 @@ namespace UnityEngine
         static void Record(ref Shape2D a, ref Shape2D b, ref Manifold2D m)
         {
             if (!Listens(ref a) && !Listens(ref b)) return;
-            int ia = a.col.GetInstanceID(), ib = b.col.GetInstanceID();
-            long key = ia < ib ? ((long)ia << 32) | (uint)ib : ((long)ib << 32) | (uint)ia;
+            long key = Key(a.col, b.col);
             if (touches.ContainsKey(key)) return;
             var ra = a.body; var rb = b.body;
             float rax = m.p1x - ra.px, ray = m.p1y - ra.py, rbx = m.p1x - rb.px, rby = m.p1y - rb.py;
@@ -785,6 +834,12 @@ namespace UnityEngine
                 normal = new Vector2(m.nx, m.ny),
                 relative = new Vector2(rb.vx - rb.w * rby - (ra.vx - ra.w * ray), rb.vy + rb.w * rbx - (ra.vy + ra.w * rax)),
             };
+        }
+
+        static long Key(Collider2D a, Collider2D b)
+        {
+            int ia = a.GetInstanceID(), ib = b.GetInstanceID();
+            return ia < ib ? ((long)ia << 32) | (uint)ib : ((long)ib << 32) | (uint)ia;
         }
 
         static bool Listens(ref Shape2D s)
@@ -822,8 +877,13 @@ namespace UnityEngine
                 var A = shapes[c.a].body;
                 var B = shapes[c.b].body;
                 Prepare(A, B, c.m.nx, c.m.ny, c.m.p1x, c.m.p1y, out c.r1ax, out c.r1ay, out c.r1bx, out c.r1by, out c.k1n, out c.k1t);
+                float tx = -c.m.ny, ty = c.m.nx;
+                Apply(A, B, c.m.nx * c.acc1n + tx * c.acc1t, c.m.ny * c.acc1n + ty * c.acc1t, c.r1ax, c.r1ay, c.r1bx, c.r1by);
                 if (c.m.count == 2)
+                {
                     Prepare(A, B, c.m.nx, c.m.ny, c.m.p2x, c.m.p2y, out c.r2ax, out c.r2ay, out c.r2bx, out c.r2by, out c.k2n, out c.k2t);
+                    Apply(A, B, c.m.nx * c.acc2n + tx * c.acc2t, c.m.ny * c.acc2n + ty * c.acc2t, c.r2ax, c.r2ay, c.r2bx, c.r2by);
+                }
             }
             for (int it = 0; it < VelocityIterations; it++)
             {
@@ -837,6 +897,11 @@ namespace UnityEngine
                     if (c.m.count == 2)
                         Impulse(A, B, c.m.nx, c.m.ny, allowed, c.r2ax, c.r2ay, c.r2bx, c.r2by, c.k2n, c.k2t, ref c.acc2n, ref c.acc2t);
                 }
+            }
+            for (int i = 0; i < contactCount; i++)
+            {
+                ref var c = ref contacts[i];
+                pairWarm[c.pair] = new Warm2D { n1 = c.acc1n, t1 = c.acc1t, n2 = c.acc2n, t2 = c.acc2t };
             }
         }
 
@@ -917,14 +982,17 @@ namespace UnityEngine
         /// <summary>Rest, write-back to the transforms, and the body's public velocity.</summary>
         static void Finish(float dt)
         {
+            warm.Clear();
+            for (int i = 0; i < pairCount; i++)
+                if (pairWarm[i].n1 != 0 || pairWarm[i].n2 != 0) warm[pairKeys[i]] = pairWarm[i];
             for (int b = 0; b < bodies.Count; b++)
             {
                 var rb = bodies[b];
                 if (rb.dynamic)
                 {
-                    // Judged by how far it actually went: in a pile the solver's velocities never quite settle.
-                    float mx = rb.px - rb.startX, my = rb.py - rb.startY, limit = RestSpeed * dt;
-                    bool slow = mx * mx + my * my < limit * limit && Math.Abs(rb.angle - rb.startAngle) < RestSpin * dt;
+                    // Judged by how far its points actually went: in a pile the solver's velocities never quite settle.
+                    float mx = rb.px - rb.startX, my = rb.py - rb.startY;
+                    bool slow = (float)Math.Sqrt(mx * mx + my * my) + Math.Abs(rb.angle - rb.startAngle) * rb.extent < RestSpeed * dt;
                     rb.restTime = rb.touching && slow ? rb.restTime + dt : 0;
                     if (rb.restTime >= RestTime) rb.vx = rb.vy = rb.w = 0;
                 }
