@@ -187,7 +187,7 @@ namespace Player
         {
             var words = args.StartsWith("{") ? new[] { args } : args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == words.Length);
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Count(p => !Given(p.ParameterType)) == words.Length);
             if (method == null)
             {
                 output($"tap: {component.GetType().Name} has no public {name} taking {words.Length} argument(s)");
@@ -195,10 +195,14 @@ namespace Player
             }
             var parameters = method.GetParameters();
             var values = new object[parameters.Length];
-            for (int i = 0; i < parameters.Length; i++) values[i] = Parse(words[i], parameters[i].ParameterType, component);
+            for (int i = 0, w = 0; i < parameters.Length; i++)
+                values[i] = Parse(Given(parameters[i].ParameterType) ? null : words[w++], parameters[i].ParameterType, component);
             var result = method.Invoke(component, values);
             if (result is System.Collections.IEnumerator routine) ((MonoBehaviour)component).StartCoroutine(routine);
         }
+
+        /// <summary>Arguments the player makes itself: callbacks, and the pointer event of a click on the component.</summary>
+        static bool Given(Type type) => typeof(Delegate).IsAssignableFrom(type) || type == typeof(PointerEventData);
 
         object Parse(string word, Type type, Component component)
         {
@@ -230,15 +234,18 @@ namespace Player
             foreach (var scene in Engine.LoadedSceneNames.Distinct().Concat(new[] { "DontDestroyOnLoad" }))
                 foreach (var root in Engine.Roots(scene))
                     Describe(root.transform, $"[{scene}] ", lines);
-            foreach (var group in lines.GroupBy(l => l))
-                output(group.Count() > 1 ? group.Key.Insert(group.Key.IndexOf(": "), " x" + group.Count()) : group.Key);
+            for (int i = 0, run; i < lines.Count; i += run)
+            {
+                for (run = 1; i + run < lines.Count && lines[i + run] == lines[i]; run++) { }
+                output(run > 1 ? lines[i].Insert(lines[i].IndexOf(": "), " x" + run) : lines[i]);
+            }
             foreach (var popup in NativePopups.Open)
                 output($"popup: \"{popup.Title}\" \"{popup.Message}\" " + string.Join(" ", popup.Labels.Select(l => $"[{l}]")));
         }
 
         static void Describe(Transform t, string path, List<string> lines)
         {
-            if (!t.gameObject.activeInHierarchy) return;
+            if (!t.gameObject.activeInHierarchy || t.localScale.x == 0 || t.localScale.y == 0) return;
             var group = t.GetComponent<CanvasGroup>();
             if (group != null && group.alpha < 0.05f) return;
             path += t.name;

@@ -255,7 +255,11 @@ namespace Player
                 new TabGroup.TabbedPage { tab = Add<ButtonEx>("TabGlass", tabs.transform), page = cosmetic.panelGlass },
                 new TabGroup.TabbedPage { tab = Add<ButtonEx>("TabPencil", tabs.transform), page = cosmetic.panelPencil },
             };
-            foreach (var page in tabs.pages) page.tab.targetGraphic = page.tab.gameObject.AddComponent<Image>();
+            foreach (var page in tabs.pages)
+            {
+                page.tab.targetGraphic = page.tab.gameObject.AddComponent<Image>();
+                page.tab.image.sprite = Sprite(page.tab.name);
+            }
             Button(cosmetic.transform, "Back", cosmetic, "Back", -250, 500);
         }
 

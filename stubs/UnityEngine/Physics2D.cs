@@ -73,7 +73,7 @@ namespace UnityEngine
 
         // Solver state for the current step; angles in radians.
         internal bool live, dynamic, touching;
-        internal float px, py, angle, cos = 1, sin, vx, vy, w, invMass, invInertia;
+        internal float px, py, angle, cos = 1, sin, vx, vy, w, invMass, invInertia, dx, dy;
         internal float startX, startY, startAngle, restTime, area, second, extent;
         internal int lastStep = -2;
 
@@ -207,6 +207,7 @@ namespace UnityEngine
     internal struct Contact2D
     {
         public int a, b, pair;
+        public Rigidbody2D A, B;
         public Manifold2D m;
         public float r1ax, r1ay, r1bx, r1by, k1n, k1t, acc1n, acc1t;
         public float r2ax, r2ay, r2bx, r2by, k2n, k2t, acc2n, acc2t;
@@ -226,7 +227,7 @@ namespace UnityEngine
 
     internal static class PhysicsWorld2D
     {
-        const int SubSteps = 4, VelocityIterations = 4, PositionIterations = 3;
+        const int SubSteps = 4, VelocityIterations = 3, PositionIterations = 3;
         const float Margin = 0.01f;          // contacts count within this gap (also the speculative distance)
         const float Slop = 0.002f;           // allowed penetration, keeps resting contacts alive
         const float Friction = 0.15f;        // Coulomb-like bound on the tangential impulse
@@ -251,7 +252,6 @@ namespace UnityEngine
         static Dictionary<long, Touch2D> touches = new Dictionary<long, Touch2D>(), lastTouches = new Dictionary<long, Touch2D>();
         static readonly Dictionary<(Type, string), bool> receivers = new Dictionary<(Type, string), bool>();
         static int stepCount;
-        public static double[] T = new double[9];
 
         static PhysicsWorld2D()
         {
@@ -578,34 +578,32 @@ namespace UnityEngine
         static void Step(float dt)
         {
             stepCount++;
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             Gather();
             UpdateShapes(true, dt);
             FindPairs();
-            T[0] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             float h = dt / SubSteps;
             for (int sub = 0; sub < SubSteps; sub++)
             {
                 Integrate(h);
                 UpdateShapes(false, 0);
-            T[1] += sw.Elapsed.TotalMilliseconds; sw.Restart();
                 FindContacts();
-            T[2] += sw.Elapsed.TotalMilliseconds; sw.Restart();
                 SolveVelocities(h);
-            T[3] += sw.Elapsed.TotalMilliseconds; sw.Restart();
                 for (int b = 0; b < bodies.Count; b++)
                 {
                     var rb = bodies[b];
                     if (rb.dynamic && rb.touching) rb.w *= Math.Max(0, 1 - ContactSpinDamping * h);
                 }
                 for (int i = 0; i < PositionIterations; i++) SolvePositions();
-            T[4] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+                for (int b = 0; b < bodies.Count; b++)
+                {
+                    var rb = bodies[b];
+                    rb.px += rb.dx;
+                    rb.py += rb.dy;
+                    rb.dx = rb.dy = 0;
+                }
             }
             Finish(dt);
-            T[5] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             SendMessages();
-            T[6] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-            T[7] += contactCount; T[8]++;
         }
 
         /// <summary>Reads bodies and colliders from their transforms, with teleports and Move* requests.</summary>
@@ -802,6 +800,8 @@ namespace UnityEngine
                 c.a = ia;
                 c.b = ib;
                 c.pair = i;
+                c.A = a.body;
+                c.B = b.body;
                 c.m = m;
                 var ws = pairWarm[i];
                 c.acc1n = ws.n1;
@@ -874,8 +874,8 @@ namespace UnityEngine
             for (int i = 0; i < contactCount; i++)
             {
                 ref var c = ref contacts[i];
-                var A = shapes[c.a].body;
-                var B = shapes[c.b].body;
+                var A = c.A;
+                var B = c.B;
                 Prepare(A, B, c.m.nx, c.m.ny, c.m.p1x, c.m.p1y, out c.r1ax, out c.r1ay, out c.r1bx, out c.r1by, out c.k1n, out c.k1t);
                 float tx = -c.m.ny, ty = c.m.nx;
                 Apply(A, B, c.m.nx * c.acc1n + tx * c.acc1t, c.m.ny * c.acc1n + ty * c.acc1t, c.r1ax, c.r1ay, c.r1bx, c.r1by);
@@ -890,8 +890,8 @@ namespace UnityEngine
                 for (int i = 0; i < contactCount; i++)
                 {
                     ref var c = ref contacts[i];
-                    var A = shapes[c.a].body;
-                    var B = shapes[c.b].body;
+                    var A = c.A;
+                    var B = c.B;
                     float allowed = c.m.depth < 0 ? c.m.depth / h : 0;
                     Impulse(A, B, c.m.nx, c.m.ny, allowed, c.r1ax, c.r1ay, c.r1bx, c.r1by, c.k1n, c.k1t, ref c.acc1n, ref c.acc1t);
                     if (c.m.count == 2)
@@ -957,25 +957,24 @@ namespace UnityEngine
         }
 
         /// <summary>Pushes overlapping pairs apart along the shallowest normal, split by inverse mass.</summary>
+        /// <summary>The depth is kept up to date from the pushes so far (bodies only translate here).</summary>
         static void SolvePositions()
         {
             for (int i = 0; i < contactCount; i++)
             {
                 ref var c = ref contacts[i];
-                ref var a = ref shapes[c.a];
-                ref var b = ref shapes[c.b];
-                var A = a.body;
-                var B = b.body;
+                var A = c.A;
+                var B = c.B;
                 float total = A.invMass + B.invMass;
                 if (total == 0) continue;
-                if (!Collide(ref a, A.px + a.ox, A.py + a.oy, ref b, B.px + b.ox, B.py + b.oy, 0, out var m)) continue;
-                float push = m.depth - Slop;
+                float nx = c.m.nx, ny = c.m.ny;
+                float push = c.m.depth - (A.dx - B.dx) * nx - (A.dy - B.dy) * ny - Slop;
                 if (push <= 0) continue;
                 float ka = push * A.invMass / total, kb = push * B.invMass / total;
-                A.px += m.nx * ka;
-                A.py += m.ny * ka;
-                B.px -= m.nx * kb;
-                B.py -= m.ny * kb;
+                A.dx += nx * ka;
+                A.dy += ny * ka;
+                B.dx -= nx * kb;
+                B.dy -= ny * kb;
             }
         }
 

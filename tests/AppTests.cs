@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    public class AppTests
+    {
+        [Fact]
+        public void Gdpr_ConsentIsAskedFirst_AnalyticsStartOnlyWithIt_AndIsShownAgainInSettings()
+        {
+            using var game = new Session(gdpr: true);
+            game.Do("wait 2");
+            var screen = game.Screen();
+            Assert.Contains("scenes: Main, GDPR", screen);
+            Assert.Contains("[Main] Canvas/PanelGDPR/ButtonPrivacy: button -> MainController.FixGDPRSettings", screen);
+            Assert.DoesNotContain("[AppsFlyer] startSDK", game.Log);
+
+            game.Run("tap GDPRController.ShowSettingsIntro", "tap GDPRController.ShowSettings", "tap ToggleSetting#0.Toggle",
+                     "tap GDPRController.AcceptNewSettings", "tap GDPRController.Understand", "wait 1");
+            Assert.DoesNotContain("[AppsFlyer] startSDK", game.Log);
+            Assert.DoesNotContain("PanelGDPR", game.Screen());
+            Assert.True(game.Get("Albeza.AlbezaController.Instance.IsGDPRConsentConfirmed"));
+
+            game.Run("tap MainController.ShowSettings", "wait 1", "tap SettingsController.ShowGDPR", "wait 1");
+            screen = game.Screen();
+            Assert.Contains("toggleAnalytics/stateText: \"OFF\"", screen);
+            Assert.Contains("toggleAds/stateText: \"ON\"", screen);
+
+            game.Run("tap ToggleSetting#0.Toggle", "tap GDPRController.AcceptNewSettings", "wait 1");
+            Assert.Contains("[AppsFlyer] startSDK", game.Log);
+            Assert.Contains("[Swrve] NamedEvent ui.gameplayReady", game.Log);
+        }
+
+        [Fact]
+        public void Settings_SoundToggles_CloudSaveAndLoad_Links()
+        {
+            using var game = new Session();
+            game.Run("wait 1", "tap MainController.ShowSettings", "wait 1", "tap SettingsController.ToggleMusic", "tap SettingsController.ToggleSFX");
+            var screen = game.Screen();
+            Assert.Contains("musicText: \"MUSIC : OFF\"", screen);
+            Assert.Contains("sfxText: \"SFX : OFF\"", screen);
+            Assert.Contains("AudioManager: audio bgm muted", screen);
+            Assert.DoesNotContain("[Audio]", game.Do("tap SettingsController.RateUs"));
+
+            game.Run("popup No, thanks", "tap SettingsController.SaveProgress");
+            Assert.Contains("popup: \"Save\" \"Save successful!\"", game.Screen());
+            game.Run("popup Ok", "tap SettingsController.LikeUs", "tap SettingsController.FollowUs");
+            Assert.Contains("[OpenURL] https://play.google.com/store/apps/details?id=com.example.waterline", game.Log);
+
+            game.Run("tap AppController.AddCoins 500 test", "tap SettingsController.LoadProgress", "popup Load", "popup Ok", "wait 2");
+            screen = game.Screen();
+            Assert.Contains("scenes: Main\n", screen);
+            Assert.Contains("Canvas/PanelCoins/Value: \"200\"", screen);
+        }
+
+        [Fact]
+        public void Progress_IsKeptAcrossStarts_AndACorruptSaveStartsFresh()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "wl-" + Guid.NewGuid().ToString("N"));
+            using (var first = new Session(data))
+            {
+                first.Run("wait 1", "tap MainController.LoadGame", "wait 1", "swipe -2 -4 -1 -4", "wait 6", "tap MainFlowView.Home", "wait 1", "quit");
+            }
+            using (var second = new Session(data))
+            {
+                second.Do("wait 1");
+                Assert.Contains("LevelText: \"LEVEL 2\"", second.Screen());
+                Assert.Equal(3L, second.Get("Water.AppController.Instance.CurrentStars"));
+            }
+            File.WriteAllBytes(Path.Combine(data, "save.dat"), new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 });
+            using (var third = new Session(data))
+            {
+                third.Do("wait 1");
+                Assert.Contains("[Error] Error parsing save file", third.Log);
+                Assert.Contains("LevelText: \"LEVEL 1\"", third.Screen());
+            }
+            Directory.Delete(data, true);
+        }
+
+        [Fact]
+        public void Escape_AsksToQuit_NoKeepsPlaying_YesSavesAndQuits()
+        {
+            using var game = new Session();
+            game.Run("wait 1", "key Escape");
+            Assert.Contains("popup: \"Quit\" \"Are you sure you want to quit?\" [NO] [YES]", game.Screen());
+            game.Run("popup NO", "wait 1");
+            Assert.Contains("LevelText", game.Screen());
+            File.Delete(Path.Combine(game.Data, "save.dat"));
+            game.Run("key Escape", "popup YES");
+            Assert.Contains("[Application] Quit", game.Log);
+            Assert.True(File.Exists(Path.Combine(game.Data, "save.dat")));
+        }
+
+        [Fact]
+        public void ButtonExClick_PlaysTheClickAndPunchesTheButton()
+        {
+            using var game = new Session();
+            game.Do("wait 1");
+            Assert.Contains("[Audio] play click", game.Do("tap MainController.LoadGame"));
+            game.Do("wait 0.05");
+            Assert.NotEqual(1f, (float)game.Get("Water.MainController.Instance.buttonPlay.localScale").x);
+        }
+
+        [Fact]
+        public void PolicyLink_OpensItsAddress()
+        {
+            using var game = new Session(gdpr: true);
+            game.Run("wait 1", "tap TextMeshProLink.OnPointerClick");
+            Assert.Contains("[OpenURL] https://www.example.com/privacy", game.Log);
+        }
+    }
+}
