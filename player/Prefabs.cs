@@ -79,7 +79,7 @@ namespace Player
         {
             var go = Go("Glass");
             var rb = go.AddComponent<Rigidbody2D>();
-            rb.mass = 2f;
+            rb.mass = 1.4f;
             go.AddComponent<Rigidbody2DStopper>();
             var glass = go.AddComponent<Glass>();
             glass.rb = rb;
@@ -150,7 +150,7 @@ namespace Player
             go.layer = WaterLayer;
             Sprite(go, "drop");
             go.AddComponent<CircleCollider2D>().radius = 0.1f;
-            go.AddComponent<Rigidbody2D>().mass = 0.05f;
+            go.AddComponent<Rigidbody2D>().mass = 0.01f;
             go.AddComponent<WaterDrop>();
             return go;
         });

@@ -811,8 +811,9 @@ namespace UnityEngine
                     c.acc2n = ws.n2;
                     c.acc2t = ws.t2;
                 }
-                a.body.touching = true;
-                b.body.touching = true;
+                // Only something at least as heavy damps a body's spin and lets it rest (not the water inside a glass).
+                a.body.touching |= b.body.invMass <= a.body.invMass;
+                b.body.touching |= a.body.invMass <= b.body.invMass;
                 Record(ref a, ref b, ref m);
             }
         }

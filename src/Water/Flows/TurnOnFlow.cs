@@ -79,7 +79,7 @@ namespace Water.Flows {
                 }
             }
 
-            return BaseFlow.State.Progress;
+            return ratio < 1 ? BaseFlow.State.Progress : BaseFlow.State.Completed;
         }
 
         private void DrawController_onDrawEnded() {
