@@ -150,29 +150,33 @@ namespace Player
             lineCamera.targetCamera.targetTexture = new RenderTexture(256, 256, 0);
         }
 
-        static T Page<T>(string name) where T : Component
+        /// <summary>A canvas with its controller; prefab fields are set before the parts are filled.</summary>
+        static T Page<T>(string name, System.Action<T> prefabs = null) where T : Component
         {
-            var canvas = Canvas(name);
-            return Fill(canvas.gameObject.AddComponent<T>());
+            var page = Canvas(name).gameObject.AddComponent<T>();
+            prefabs?.Invoke(page);
+            return Fill(page);
         }
 
         static void LevelsScene()
         {
-            var levels = Page<LevelsController>("Levels");
+            var levels = Page<LevelsController>("Levels", page =>
+            {
+                page.categoryPrefab = Engine.BuildAsset(() =>
+                {
+                    var item = Fill(Add<LevelsCategoryItem>("Chapter"));
+                    Wire(item, item, "OnClick");
+                    return item;
+                });
+                page.levelPrefab = Engine.BuildAsset(() =>
+                {
+                    var item = Fill(Add<LevelsItem>("Level"));
+                    Into(item.panelLocked, Icon(item.transform, "Lock", "lock"));
+                    Wire(item, item, "OnClick");
+                    return item;
+                });
+            });
             Coins(levels.transform);
-            levels.categoryPrefab = Engine.BuildAsset(() =>
-            {
-                var item = Fill(Add<LevelsCategoryItem>("Chapter"));
-                Wire(item, item, "OnClick");
-                return item;
-            });
-            levels.levelPrefab = Engine.BuildAsset(() =>
-            {
-                var item = Fill(Add<LevelsItem>("Level"));
-                Into(item.panelLocked, Icon(item.transform, "Lock", "lock"));
-                Wire(item, item, "OnClick");
-                return item;
-            });
             Into(levels.panelCategory, levels.categoryScrollRect, levels.comingSoon, levels.starText);
             Into(levels.categoryScrollRect, levels.categoryContent);
             levels.categoryScrollRect.content = levels.categoryContent;
@@ -241,11 +245,13 @@ namespace Player
 
         static void CosmeticScene()
         {
-            var cosmetic = Page<CosmeticController>("Cosmetic");
+            var cosmetic = Page<CosmeticController>("Cosmetic", page =>
+            {
+                page.waterPrefab = Tile<CosmeticWaterItem>("Water").gameObject;
+                page.glassPrefab = Tile<CosmeticGlassItem>("Glass").gameObject;
+                page.pencilPrefab = Tile<CosmeticPencilItem>("Pencil").gameObject;
+            });
             Coins(cosmetic.transform);
-            cosmetic.waterPrefab = Tile<CosmeticWaterItem>("Water").gameObject;
-            cosmetic.glassPrefab = Tile<CosmeticGlassItem>("Glass").gameObject;
-            cosmetic.pencilPrefab = Tile<CosmeticPencilItem>("Pencil").gameObject;
             var tabs = Add<TabGroup>("Tabs", cosmetic.transform, 0, 450);
             tabs.activeColor = Color.white;
             tabs.inactiveColor = new Color(0.6f, 0.6f, 0.6f);
