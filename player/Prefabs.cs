@@ -79,7 +79,7 @@ namespace Player
         {
             var go = Go("Glass");
             var rb = go.AddComponent<Rigidbody2D>();
-            rb.mass = 1.4f;
+            rb.mass = 1.15f;
             go.AddComponent<Rigidbody2DStopper>();
             var glass = go.AddComponent<Glass>();
             glass.rb = rb;
