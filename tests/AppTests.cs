@@ -103,6 +103,44 @@ namespace Tests
         }
 
         [Fact]
+        public void PushNotifications_RaiseTheirEventsWithThePayload()
+        {
+            using var game = new Session();
+            game.Do("wait 1");
+            var received = game.Listen("Albeza.AlbezaController.Instance.onPushNotificationReceived");
+            var opened = game.Listen("Albeza.AlbezaController.Instance.onPushNotificationOpened");
+            game.Run("tap AlbezaController.OnNotificationReceived {\"campaign\":\"spring\"}", "tap AlbezaController.OnOpenedFromPushNotification {\"campaign\":\"fall\"}");
+            Assert.Equal("spring", ((dynamic)Assert.Single(received))["campaign"]);
+            Assert.Equal("fall", ((dynamic)Assert.Single(opened))["campaign"]);
+        }
+
+        [Fact]
+        public void Interstitials_FollowTheRemoteMode_AndStopWithRemoveAds()
+        {
+            using var game = new Session(remote: "{\"ads\":{\"interstitial_mode\":0}}");
+            game.Run("wait 1", "tap MainController.LoadGame", "wait 1", "swipe -2 -4 -1 -4", "wait 7");
+            Assert.Equal("Counter", game.Get("Albeza.AlbezaController.Instance.interstitialMethod").ToString());
+            Assert.Contains("[MoPub] ShowInterstitialAd", game.Log);
+
+            game.Run("tap MainFlowView.Shop", "wait 1", "tap ButtonRemoveAds.OnClick");
+            game.Call("UnityEngine.Purchasing.StoreStandIn", "PayPending", "com.example.waterline.ads.remove");
+            game.Run("wait 0.1", "popup Ok", "tap ShopController.Back", "wait 1");
+            var before = game.Log.Length;
+            game.Run("tap MainFlowView.Retry", "wait 1.5", "swipe -2 -4 -1 -4", "wait 7");
+            Assert.Contains("panelResult/starsText", game.Screen());
+            Assert.DoesNotContain("ShowInterstitialAd", game.Log.Substring(before));
+        }
+
+        [Fact]
+        public void CrossPromo_IsHiddenWhileTheMenuFadesIn_AndRefreshesOnResume()
+        {
+            using var game = new Session();
+            game.Do("wait 1");
+            Assert.DoesNotContain("PanelCrossPromo", game.Screen());
+            Assert.Contains("[Android] com.applovin.sdk.AppLovinSdk.getInstance().getAdService().loadNextAdForZoneId", game.Run("pause", "resume"));
+        }
+
+        [Fact]
         public void PolicyLink_OpensItsAddress()
         {
             using var game = new Session(gdpr: true);

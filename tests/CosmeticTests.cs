@@ -51,7 +51,7 @@ namespace Tests
             game.Do("wait 0.1");
             screen = game.Screen();
             Assert.DoesNotContain("panelTimer", screen);
-            Assert.Equal(2, Regex.Matches(screen, "LOCKED").Count);
+            Assert.Equal(type == "Water" ? 3 : 2, Regex.Matches(screen, "LOCKED").Count);
         }
     }
 }
