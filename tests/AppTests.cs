@@ -141,6 +141,19 @@ namespace Tests
         }
 
         [Fact]
+        public void RetentionDays_AreReportedOnceTheFirstSessionIsThatOld()
+        {
+            using var game = new Session();
+            game.Do("wait 1");
+            foreach (var (days, expected) in new[] { (1, "retained.1day"), (3, "retained.3day"), (7, "retained.7day") })
+            {
+                game.Call("Five.SecurePrefs", "SetLong", "TRB_FirstSessionTime", DateTime.UtcNow.Ticks - days * TimeSpan.TicksPerDay - TimeSpan.TicksPerMinute);
+                Assert.Contains($"[AppsFlyer] trackRichEvent {expected}", game.Run("tap MainController.LoadGame", "wait 1", "tap MainFlowView.Home", "wait 1"));
+            }
+            Assert.DoesNotContain("retained.2day", game.Log);
+        }
+
+        [Fact]
         public void PolicyLink_OpensItsAddress()
         {
             using var game = new Session(gdpr: true);
