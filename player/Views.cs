@@ -15,7 +15,7 @@ namespace Player
     {
         public static void Register()
         {
-            Resources.Register("Views/main", Main);
+            Resources.Register("Views/main", MainView);
             Resources.Register("Views/dont_drop", DontDrop);
             Resources.Register("Views/flip", Flip);
             Resources.Register("Views/turn_on", TurnOn);
@@ -55,7 +55,7 @@ namespace Player
             return hints;
         }
 
-        static GameObject Main()
+        static GameObject MainView()
         {
             var canvas = Canvas("main");
             var view = canvas.gameObject.AddComponent<MainFlowView>();
