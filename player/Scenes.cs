@@ -150,7 +150,7 @@ namespace Player
             lineCamera.targetCamera.targetTexture = new RenderTexture(256, 256, 0);
         }
 
-        /// <summary>A canvas with its controller; prefab fields are set before the parts are filled.</summary>
+        /// <summary>A canvas with its controller; the fields the scene sets itself are set before the parts are filled.</summary>
         static T Page<T>(string name, System.Action<T> prefabs = null) where T : Component
         {
             var page = Canvas(name).gameObject.AddComponent<T>();
@@ -211,10 +211,7 @@ namespace Player
 
         static void ShopScene()
         {
-            var canvas = Canvas("Shop");
-            var shop = canvas.gameObject.AddComponent<ShopController>();
-            shop.buttonBundle1 = Product(shop.transform, "Bundle", "bundle.1", false, -280).GetComponent<Button>();
-            Fill(shop);
+            var shop = Page<ShopController>("Shop", page => page.buttonBundle1 = Product(page.transform, "Bundle", "bundle.1", false, -280).GetComponent<Button>());
             Coins(shop.transform);
             Hints(shop.transform);
             for (int i = 1; i <= 4; i++) Product(shop.transform, "Coins" + i, "coins." + i, true, 400 - i * 130);
@@ -319,12 +316,9 @@ namespace Player
 
         static void GachaBallScene()
         {
-            var canvas = Canvas("GachaBall");
-            var gacha = canvas.gameObject.AddComponent<GachaBallController>();
-            gacha.canvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
-            Fill(gacha);
-            Coins(canvas.transform);
-            Hints(canvas.transform);
+            var gacha = Page<GachaBallController>("GachaBall", page => page.canvasGroup = page.gameObject.AddComponent<CanvasGroup>());
+            Coins(gacha.transform);
+            Hints(gacha.transform);
             gacha.gachaBox.gameObject.AddComponent<Image>().sprite = Sprite("capsule_machine");
             Into(gacha.gachaBox, gacha.gachaBalls);
             Into(gacha.rewardedGachaBall, gacha.rewardedGachaBallImage);
@@ -337,22 +331,16 @@ namespace Player
 
         static void NotEnoughCoinsScene()
         {
-            var canvas = Canvas("NotEnoughCoins");
-            var dialog = canvas.gameObject.AddComponent<NotEnoughCoinsController>();
-            dialog.canvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
-            Fill(dialog);
+            var dialog = Page<NotEnoughCoinsController>("NotEnoughCoins", page => page.canvasGroup = page.gameObject.AddComponent<CanvasGroup>());
             dialog.titleText.text = "NOT ENOUGH COINS";
             Wire(dialog.buttonWatchVideo, dialog, "WatchVideo");
             Wire(dialog.buttonShop, dialog, "GotoShop");
-            Button(canvas.transform, "Back", dialog, "Back", -250, 500);
+            Button(dialog.transform, "Back", dialog, "Back", -250, 500);
         }
 
         static void CompleteStarsScene()
         {
-            var canvas = Canvas("CompleteStars");
-            var dialog = canvas.gameObject.AddComponent<CompleteStarsController>();
-            dialog.canvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
-            Fill(dialog);
+            var dialog = Page<CompleteStarsController>("CompleteStars", page => page.canvasGroup = page.gameObject.AddComponent<CanvasGroup>());
             foreach (var star in new[] { dialog.star1, dialog.star2, dialog.star3 }) star.gameObject.AddComponent<Image>().sprite = Sprite("star");
             dialog.titleText.text = "GET 3 STARS?";
             Wire(dialog.buttonWatchVideo, dialog, "WatchVideo");

@@ -14,7 +14,7 @@ namespace DG.Tweening
 
     public enum Ease { Unset, Linear, InQuad, InOutQuint, InBack, OutBack, OutBounce }
 
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast, LocalAxisAdd }
 
     public abstract class Tween
     {
@@ -255,14 +255,6 @@ namespace DG.Tweening
         public static T Play<T>(this T t) where T : Tween => t;
 
         public static void Complete(this Tween t) => t.DoComplete(false);
-        public static void Complete(this Tween t, bool withCallbacks) => t.DoComplete(withCallbacks);
-
-        public static void Kill(this Tween t, bool complete = false)
-        {
-            if (!t.active) return;
-            if (complete) t.DoComplete(false);
-            t.Finish(false);
-        }
     }
 
     public static class ShortcutExtensions

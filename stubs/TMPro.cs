@@ -11,12 +11,10 @@ namespace TMPro
     public struct TMP_LinkInfo
     {
         internal string id;
-        internal string label;
         internal int linkTextfirstCharacterIndex;
         internal int linkTextLength;
 
         public string GetLinkID() => id;
-        public string GetLinkText() => label;
     }
 
     public class TMP_TextInfo
@@ -59,7 +57,7 @@ namespace TMPro
                     else if (tag == "/link" && open >= 0)
                     {
                         var label = plain.ToString(open, plain.Length - open);
-                        links.Add(new TMP_LinkInfo { id = openId, label = label, linkTextfirstCharacterIndex = open, linkTextLength = label.Length });
+                        links.Add(new TMP_LinkInfo { id = openId, linkTextfirstCharacterIndex = open, linkTextLength = label.Length });
                         open = -1;
                     }
                     i = close;

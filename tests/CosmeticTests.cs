@@ -29,7 +29,7 @@ namespace Tests
         [Fact]
         public void FreePrize_UnlocksACosmeticForAWhile_ThenItExpires()
         {
-            using var game = new Session(remote: "{\"ads\":{\"free_prize_mode\":1,\"free_prize_duration\":3}}");
+            using var game = new Session(remote: "{\"ads\":{\"free_prize_mode\":1,\"free_prize_duration\":6}}");
             game.Do("wait 3.5");
             Match prize = Match.Empty;
             for (int i = 0; i < 12 && !prize.Success; i++)
@@ -44,10 +44,10 @@ namespace Tests
             Assert.Contains($"\"You received a {(type == "Water" ? "water color" : type.ToLower())}!\nDuration: 0 hours\"", game.Screen());
             game.Run("popup Ok", "tap MainFlowView.Home", "wait 1", "tap MainController.GotoCosmetic", "wait 1", $"tap TabGroup.OpenTab {"WaterGlassPencil".IndexOf(type) / 5}", "wait 0.1");
             var screen = game.Screen();
-            Assert.Matches($@"{type}\(Clone\)/panelTimer/panelTimerText: ""[123]s""", screen);
+            Assert.Matches($@"{type}\(Clone\)/panelTimer/panelTimerText: ""[1-6]s""", screen);
             Assert.Contains($"{type}(Clone)/panelEquipped/Text: \"EQUIPPED\"", screen);
 
-            Thread.Sleep(3200);
+            Thread.Sleep(6200);
             game.Do("wait 0.1");
             screen = game.Screen();
             Assert.DoesNotContain("panelTimer", screen);

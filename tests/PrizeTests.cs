@@ -20,7 +20,8 @@ namespace Tests
             Assert.Equal((200L, 0L), Wallet(game));
 
             game.Do("wait 6");
-            var angle = int.Parse(Regex.Match(game.Screen(), @"wheel: image wheel \(rotated (\d+)°\)").Groups[1].Value);
+            var rotated = Regex.Match(game.Screen(), @"wheel: image wheel(?: \(rotated (\d+)°\))?\n").Groups[1];
+            var angle = rotated.Success ? int.Parse(rotated.Value) : 0;
             var prize = WheelPrizes[6 - (int)((360 - angle) % 360 / (360f / 7))];
             Assert.Equal((200L + prize.coins, (long)prize.hints), Wallet(game));
 

@@ -28,11 +28,6 @@ namespace Five
         private IExtensionProvider extensions;
         private readonly Dictionary<string, Action<PurchaseResult>> callbacks = new Dictionary<string, Action<PurchaseResult>>();
 
-        public bool IsInitialized
-        {
-            get { return controller != null; }
-        }
-
         public void Purchase(string id, Action<PurchaseResult> callback)
         {
             Product product = controller != null ? controller.products.WithID(id) : null;

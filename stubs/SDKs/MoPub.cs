@@ -11,13 +11,8 @@ public class MoPub
 {
     public enum AdPosition
     {
-        TopLeft,
         TopCenter,
-        TopRight,
-        Centered,
-        BottomLeft,
-        BottomCenter,
-        BottomRight
+        BottomCenter
     }
 
     public class SdkConfiguration
@@ -45,8 +40,6 @@ public class MoPub
         {
             Unknown,
             Denied,
-            DoNotTrack,
-            PotentialWhitelist,
             Consented
         }
     }

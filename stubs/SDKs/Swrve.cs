@@ -12,15 +12,10 @@ using UnityStubs;
 
 public enum AndroidPushProvider
 {
-    NONE,
     GOOGLE_FIREBASE
 }
 
-public interface ISwrvePushNotificationListener
-{
-    void OnNotificationReceived(Dictionary<string, object> notificationJson);
-    void OnOpenedFromPushNotification(Dictionary<string, object> notificationJson);
-}
+public interface ISwrvePushNotificationListener { }
 
 public class SwrveConfig
 {

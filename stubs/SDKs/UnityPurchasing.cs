@@ -5,12 +5,10 @@
 // and finds nothing owned.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using UnityStubs;
 
@@ -19,33 +17,25 @@ namespace UnityEngine.Purchasing
     public enum ProductType
     {
         Consumable,
-        NonConsumable,
-        Subscription
+        NonConsumable
     }
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
+        NoProductsAvailable
     }
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
         ExistingPurchasePending,
         ProductUnavailable,
-        SignatureInvalid,
         UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
-        Unknown
+        PaymentDeclined
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete,
-        Pending
+        Complete
     }
 
     public interface IPurchasingModule { }
@@ -83,7 +73,6 @@ namespace UnityEngine.Purchasing
         public ProductMetadata metadata { get; } = new ProductMetadata();
         public bool availableToPurchase { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
 
         internal Product(ProductDefinition definition) { this.definition = definition; }
     }
@@ -94,7 +83,6 @@ namespace UnityEngine.Purchasing
 
         internal ProductCollection(List<Product> products) { this.products = products; }
 
-        public Product[] all => products.ToArray();
         public Product WithID(string id) => products.FirstOrDefault(p => p.definition.id == id);
     }
 
@@ -131,7 +119,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
     }
 
     public interface IStoreExtension { }
@@ -164,7 +151,6 @@ namespace UnityEngine.Purchasing
         sealed class Store : IStoreController, IExtensionProvider, IGooglePlayStoreExtensions
         {
             public ProductCollection products { get; set; }
-            public void InitiatePurchase(string productId) => StoreStandIn.InitiatePurchase(productId);
             public void InitiatePurchase(Product product) => StoreStandIn.InitiatePurchase(product?.definition.id);
             public T GetExtension<T>() where T : IStoreExtension => this is T t ? t : default;
             public void RestoreTransactions(Action<bool> callback) => StoreStandIn.Restore(callback);

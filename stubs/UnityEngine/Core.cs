@@ -22,17 +22,16 @@ namespace UnityEngine
         public RequireComponent(Type type) { m_Type0 = type; }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { Escape = 27 }
 
     public enum TextureFormat { ARGB32 = 5, RGBA32 = 4 }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point }
 
     [Serializable]
     public struct LayerMask
     {
         public int value;
-        public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
 
@@ -41,7 +40,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime => time;
-        public static float unscaledDeltaTime => deltaTime;
         public static float realtimeSinceStartup => time;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -58,15 +56,13 @@ namespace UnityEngine
     public static class Input
     {
         static bool held, down, up;
-        static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; private set; }
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool GetMouseButton(int button) => button == 0 && held;
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
-        public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
 
         /// <summary>The player moves the pointer (screen pixels) and presses or releases it.</summary>
@@ -80,14 +76,13 @@ namespace UnityEngine
 
         public static void FeedKey(KeyCode key, bool pressed)
         {
-            if (pressed && keysHeld.Add(key)) keysDown.Add(key);
+            if (pressed) keysHeld.Add(key);
             if (!pressed && keysHeld.Remove(key)) keysUp.Add(key);
         }
 
         internal static void EndFrame()
         {
             down = up = false;
-            keysDown.Clear();
             keysUp.Clear();
         }
     }
@@ -107,7 +102,6 @@ namespace UnityEngine
         public static string productName { get; set; } = "Water Lines";
         public static string persistentDataPath { get; set; } = ".";
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isEditor => false;
 
         public static void OpenURL(string url) => Debug.Log("[OpenURL] " + url);
 
@@ -137,7 +131,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value;
         public static void Save() => System.IO.File.WriteAllText(File, JsonSerializer.Serialize(Values));
-        internal static void Reset() => values = null;
     }
 
     public static class Debug
@@ -226,13 +219,6 @@ namespace UnityEngine
             return Read(node, type);
         }
 
-        public static void FromJsonOverwrite(string json, object target)
-        {
-            var node = JsonNode.Parse(json) as JsonObject;
-            if (node == null) throw new ArgumentException("JSON must represent an object type.");
-            Fill(node, target);
-        }
-
         static object Read(JsonNode node, Type type)
         {
             if (node == null) return type.IsValueType ? Activator.CreateInstance(type) : null;
@@ -303,10 +289,7 @@ namespace UnityEngine.SceneManagement
     {
         readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
-        public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
-        public GameObject[] GetRootGameObjects() => data?.roots.ToArray() ?? new GameObject[0];
     }
 
     public static class SceneManager
@@ -323,7 +306,5 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetSceneByName(string name) => new Scene(Engine.scenes.LastOrDefault(s => s.name == name));
-        public static Scene GetActiveScene() => new Scene(Engine.activeScene);
-        public static Scene GetSceneAt(int index) => new Scene(Engine.scenes[index]);
     }
 }

@@ -27,7 +27,6 @@ namespace UnityEngine.Events
         public int GetPersistentEventCount() => persistent.Count;
         public Object GetPersistentTarget(int index) => persistent[index].target;
         public string GetPersistentMethodName(int index) => persistent[index].method;
-        public object[] GetPersistentArguments(int index) => persistent[index].args;
 
         internal void CopyPersistentFrom(UnityEventBase other, Dictionary<Object, Object> map)
         {
@@ -36,7 +35,6 @@ namespace UnityEngine.Events
         }
 
         protected void AddRuntime(Delegate d) => runtime.Add(d);
-        protected void RemoveRuntime(Delegate d) => runtime.Remove(d);
         public void RemoveAllListeners() => runtime.Clear();
 
         protected void InvokeAll(object[] dynamicArgs)
@@ -63,7 +61,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddRuntime(call);
-        public void RemoveListener(UnityAction call) => RemoveRuntime(call);
         public void Invoke()
         {
             InvokeAll(new object[0]);
@@ -75,7 +72,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddRuntime(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveRuntime(call);
         public void Invoke(T0 arg0)
         {
             InvokeAll(new object[] { arg0 });

@@ -33,18 +33,8 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Instantiate(original, parent, worldPositionStays);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var clone = (T)Engine.Instantiate(original, null, false);
-            var t = clone is GameObject g ? g.transform : (clone as Component)?.transform;
-            if (t != null) { t.position = position; t.rotation = rotation; }
-            return clone;
-        }
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -66,8 +56,6 @@ namespace UnityEngine
         [NonSerialized] string m_tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -85,7 +73,6 @@ namespace UnityEngine
         public bool CompareTag(string t) => m_tag == t;
         public bool activeSelf => m_active;
         public bool activeInHierarchy => m_active && !m_destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
-        public UnityEngine.SceneManagement.Scene scene => new UnityEngine.SceneManagement.Scene(transform.root.gameObject.rootScene);
 
         public void SetActive(bool value)
         {
@@ -146,16 +133,6 @@ namespace UnityEngine
                 Collect(child.gameObject, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
-
         /// <summary>Calls the named method on every script of this object (collision messages).</summary>
         public void SendMessage(string methodName, object value) => Engine.SendMessage(this, methodName, value);
     }
@@ -169,11 +146,9 @@ namespace UnityEngine
         public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
         public bool CompareTag(string t) => m_gameObject.CompareTag(t);
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
 
         /// <summary>Called once the component sits on its object (stand-ins register themselves here).</summary>
         internal virtual void OnAttached() { }
@@ -204,9 +179,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
-        public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -231,7 +203,6 @@ namespace UnityEngine
         public Transform parent { get => m_parent; set => SetParent(value, true); }
         public Transform root => m_parent == null ? this : m_parent.root;
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Transform Find(string n)
@@ -240,26 +211,11 @@ namespace UnityEngine
             return null;
         }
 
-        public int GetSiblingIndex() => m_parent == null ? 0 : m_parent.children.IndexOf(this);
-
         public void SetAsLastSibling()
         {
             if (m_parent == null) return;
             m_parent.children.Remove(this);
             m_parent.children.Add(this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            if (m_parent == null) return;
-            m_parent.children.Remove(this);
-            m_parent.children.Insert(0, this);
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.m_parent) if (t == p) return true;
-            return false;
         }
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -317,8 +273,6 @@ namespace UnityEngine
             var s = lossyScale;
             return new Vector3(Div(d.x, s.x), Div(d.y, s.y), Div(d.z, s.z));
         }
-
-        public void Translate(Vector3 delta) => position += delta;
     }
 
     public class RectTransform : Transform

@@ -42,7 +42,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public class Collision2D
@@ -78,12 +77,8 @@ namespace UnityEngine
         internal int lastStep = -2;
 
         public RigidbodyType2D bodyType { get => m_BodyType; set => m_BodyType = value; }
-        public bool isKinematic { get => m_BodyType == RigidbodyType2D.Kinematic; set => m_BodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public bool simulated { get => m_Simulated; set => m_Simulated = value; }
         public float mass { get => m_Mass; set => m_Mass = Mathf.Max(value, 0.0001f); }
-        public float gravityScale { get => m_GravityScale; set => m_GravityScale = value; }
-        public float drag { get => m_LinearDrag; set => m_LinearDrag = Mathf.Max(value, 0); }
-        public float angularDrag { get => m_AngularDrag; set => m_AngularDrag = Mathf.Max(value, 0); }
         public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
         public float angularVelocity { get => m_AngularVelocity; set => m_AngularVelocity = value; }
 
@@ -142,20 +137,6 @@ namespace UnityEngine
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Vector2 offset { get => m_Offset; set => m_Offset = value; }
 
-        /// <summary>The nearest Rigidbody2D on this object or a parent.</summary>
-        public Rigidbody2D attachedRigidbody => PhysicsWorld2D.BodyOf(this);
-
-        public Bounds bounds
-        {
-            get
-            {
-                PhysicsWorld2D.WorldShape(this, out var s);
-                float ex = s.circle ? s.hx : s.hx * Math.Abs(s.ux) + s.hy * Math.Abs(s.uy);
-                float ey = s.circle ? s.hx : s.hx * Math.Abs(s.uy) + s.hy * Math.Abs(s.ux);
-                return new Bounds(new Vector3(s.cx, s.cy, transform.position.z), new Vector3(ex * 2, ey * 2, 0));
-            }
-        }
-
         public bool OverlapPoint(Vector2 point)
         {
             PhysicsWorld2D.WorldShape(this, out var s);
@@ -206,7 +187,7 @@ namespace UnityEngine
 
     internal struct Contact2D
     {
-        public int a, b, pair;
+        public int pair;
         public Rigidbody2D A, B;
         public Manifold2D m;
         public float r1ax, r1ay, r1bx, r1by, k1n, k1t, acc1n, acc1t;
@@ -797,8 +778,6 @@ namespace UnityEngine
                 if (contactCount == contacts.Length) Array.Resize(ref contacts, contactCount * 2);
                 ref var c = ref contacts[contactCount++];
                 c = default;
-                c.a = ia;
-                c.b = ib;
                 c.pair = i;
                 c.A = a.body;
                 c.B = b.body;

@@ -42,7 +42,7 @@ namespace UnityEngine
         public string sortingLayerName = "Default";
     }
 
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum SpriteDrawMode { Simple }
 
     public sealed class SpriteRenderer : Renderer
     {
@@ -127,8 +127,6 @@ namespace UnityEngine
             playStart = Time.time;
             Print(clip);
         }
-
-        public void Stop() => playing = false;
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
 
