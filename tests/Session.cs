@@ -106,6 +106,8 @@ namespace Tests
         {
             context.Unload();
             if (ownsData) try { Directory.Delete(Data, true); } catch (IOException) { }
+            // A script that throws is logged by the engine and the game goes on, as in Unity; a test fails on it.
+            Xunit.Assert.DoesNotContain("[Exception]", Log);
         }
     }
 }
