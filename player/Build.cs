@@ -97,8 +97,5 @@ namespace Player
             if (type == typeof(Transform) || type == typeof(RectTransform)) return go.transform;
             return go.AddComponent(type == typeof(Button) ? typeof(ButtonEx) : type);
         }
-
-        public static T Find<T>(Component root, string name) where T : Component
-            => root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).GetComponent<T>();
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Five.Module
 {
@@ -39,14 +38,7 @@ namespace Five.Module
                 }
 
                 launched.Add(launcher);
-                try
-                {
-                    launcher.Launch();
-                }
-                catch (Exception ex)
-                {
-                    Debug.LogError("EzLauncher: " + launcher.GetType().Name + " failed: " + ex.Message);
-                }
+                launcher.Launch();
 
                 done++;
                 if (done < launchers.Length && onProgress != null)
