@@ -168,7 +168,6 @@ namespace Player
             var go = Go("line");
             var line = go.AddComponent<Line>();
             line.rb = go.AddComponent<Rigidbody2D>();
-            line.rb.bodyType = RigidbodyType2D.Kinematic;
             line.lineRenderer = go.AddComponent<LineRenderer>();
             line.lineRenderer.startWidth = line.lineRenderer.endWidth = 0.1f;
             return go;

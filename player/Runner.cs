@@ -277,7 +277,7 @@ namespace Player
                 case SpriteRenderer sprite when sprite.sprite != null:
                     return $"sprite {sprite.sprite.name}" + Tint(sprite.color);
                 case LineRenderer line when line.positionCount > 1:
-                    return $"line of {line.positionCount} points from {(Vector2)line.GetPosition(0)} to {(Vector2)line.GetPosition(line.positionCount - 1)}" + Tint(line.startColor);
+                    return $"line of {line.positionCount} points from {(Vector2)line.transform.TransformPoint(line.GetPosition(0))} to {(Vector2)line.transform.TransformPoint(line.GetPosition(line.positionCount - 1))}" + Tint(line.startColor);
                 case WaterCamera water:
                     return "water" + Tint(water.color);
                 case AudioSource audio when audio.clip != null && (audio.isPlaying || audio.mute):

@@ -116,6 +116,8 @@ namespace Water
 
             currentLine = Spawner.Instance.Spawn("line").GetComponent<Line>();
             currentLine.Init();
+            // Held where the finger puts it until the stroke ends.
+            currentLine.rb.bodyType = RigidbodyType2D.Kinematic;
             var color = Cosmetics.GetUsedPencil().inkColor;
             currentLine.lineRenderer.startColor = color;
             currentLine.lineRenderer.endColor = color;
@@ -159,6 +161,7 @@ namespace Water
                 return;
             }
 
+            line.rb.bodyType = RigidbodyType2D.Dynamic;
             lines.Add(line);
             onDrawEnded.Invoke();
             LevelController.Instance.StartSimulation();

@@ -73,7 +73,7 @@ namespace UnityEngine
         // Solver state for the current step; angles in radians.
         internal bool live, dynamic, touching;
         internal float px, py, angle, cos = 1, sin, vx, vy, w, invMass, invInertia, dx, dy;
-        internal float startX, startY, startAngle, restTime, area, second, extent;
+        internal float startX, startY, startAngle, restTime, area, second, extent, mx, my, lcx, lcy;
         internal int lastStep = -2;
 
         public RigidbodyType2D bodyType { get => m_BodyType; set => m_BodyType = value; }
@@ -332,26 +332,28 @@ namespace UnityEngine
             return Math.Abs(lx) <= s.hx && Math.Abs(ly) <= s.hy;
         }
 
-        /// <summary>Inertia about the body's position from its solid colliders (area shares of the mass).</summary>
+        /// <summary>Inertia about the body's centre of mass from its solid colliders (area shares of the mass).</summary>
         internal static float Inertia(Rigidbody2D rb)
         {
             var p = rb.transform.position;
-            float area = 0, second = 0;
+            float area = 0, second = 0, mx = 0, my = 0;
             foreach (var col in rb.GetComponentsInChildren<Collider2D>())
             {
                 if (col.isTrigger || !col.enabled || BodyOf(col) != rb) continue;
                 WorldShape(col, out var s);
-                AddMass(ref s, s.cx - p.x, s.cy - p.y, ref area, ref second);
+                AddMass(ref s, s.cx - p.x, s.cy - p.y, ref area, ref second, ref mx, ref my);
             }
-            return area > 0 ? rb.m_Mass * second / area : 0;
+            return area > 0 ? rb.m_Mass * (second - (mx * mx + my * my) / area) / area : 0;
         }
 
-        static void AddMass(ref Shape2D s, float dx, float dy, ref float area, ref float second)
+        static void AddMass(ref Shape2D s, float dx, float dy, ref float area, ref float second, ref float mx, ref float my)
         {
             float a = s.circle ? Mathf.PI * s.hx * s.hx : 4 * s.hx * s.hy;
             float own = s.circle ? s.hx * s.hx * 0.5f : (s.hx * s.hx + s.hy * s.hy) / 3f;
             area += a;
             second += a * (own + dx * dx + dy * dy);
+            mx += a * dx;
+            my += a * dy;
         }
 
         // ---------------- queries ----------------
@@ -612,7 +614,7 @@ namespace UnityEngine
                 rb.w = moving ? rb.m_AngularVelocity * Mathf.Deg2Rad : 0;
                 rb.invMass = rb.dynamic ? 1f / rb.m_Mass : 0;
                 rb.invInertia = 0;
-                rb.area = rb.second = rb.extent = 0;
+                rb.area = rb.second = rb.extent = rb.mx = rb.my = rb.lcx = rb.lcy = 0;
                 rb.touching = false;
                 bodies.Add(rb);
             }
@@ -642,15 +644,23 @@ namespace UnityEngine
                 s.lux = s.ux * body.cos + s.uy * body.sin;
                 s.luy = -s.ux * body.sin + s.uy * body.cos;
                 if (!body.dynamic) continue;
-                AddMass(ref s, dx, dy, ref body.area, ref body.second);
-                body.extent = Math.Max(body.extent, (float)Math.Sqrt(dx * dx + dy * dy) + Math.Max(s.hx, s.hy));
+                AddMass(ref s, dx, dy, ref body.area, ref body.second, ref body.mx, ref body.my);
             }
             allColliders.RemoveRange(n, allColliders.Count - n);
 
             for (int b = 0; b < bodies.Count; b++)
             {
                 var rb = bodies[b];
-                if (rb.dynamic && rb.area > 0) rb.invInertia = rb.area / (rb.m_Mass * rb.second);
+                if (rb.dynamic && rb.area > 0)
+                {
+                    // The body turns about its centre of mass: from here on px, py is that point.
+                    float ox = rb.mx / rb.area, oy = rb.my / rb.area;
+                    rb.invInertia = rb.area / (rb.m_Mass * (rb.second - (rb.mx * ox + rb.my * oy)));
+                    rb.lcx = ox * rb.cos + oy * rb.sin;
+                    rb.lcy = -ox * rb.sin + oy * rb.cos;
+                }
+                rb.startX += rb.lcx * rb.cos - rb.lcy * rb.sin;
+                rb.startY += rb.lcx * rb.sin + rb.lcy * rb.cos;
                 if (rb.m_BodyType != RigidbodyType2D.Static)
                 {
                     if (rb.m_HasMovePosition) { rb.px = rb.m_MovePosition.x; rb.py = rb.m_MovePosition.y; }
@@ -662,6 +672,17 @@ namespace UnityEngine
                     }
                 }
                 rb.m_HasMovePosition = rb.m_HasMoveRotation = false;
+                rb.px += rb.lcx * rb.cos - rb.lcy * rb.sin;
+                rb.py += rb.lcx * rb.sin + rb.lcy * rb.cos;
+            }
+            for (int i = 0; i < shapeCount; i++)
+            {
+                ref var s = ref shapes[i];
+                var body = s.body;
+                if (!body.dynamic) continue;
+                s.lx -= body.lcx;
+                s.ly -= body.lcy;
+                body.extent = Math.Max(body.extent, (float)Math.Sqrt(s.lx * s.lx + s.ly * s.ly) + Math.Max(s.hx, s.hy));
             }
         }
 
@@ -983,7 +1004,8 @@ namespace UnityEngine
                 rb.m_Force = Vector2.zero;
                 rb.m_Torque = 0;
                 var t = rb.transform;
-                if (rb.px != rb.startX || rb.py != rb.startY) t.position = new Vector3(rb.px, rb.py, t.position.z);
+                if (rb.px != rb.startX || rb.py != rb.startY || rb.angle != rb.startAngle)
+                    t.position = new Vector3(rb.px - rb.lcx * rb.cos + rb.lcy * rb.sin, rb.py - rb.lcx * rb.sin - rb.lcy * rb.cos, t.position.z);
                 if (rb.angle != rb.startAngle) t.rotation = Quaternion.Euler(0, 0, rb.angle * Mathf.Rad2Deg);
             }
         }

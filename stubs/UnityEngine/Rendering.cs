@@ -59,7 +59,6 @@ namespace UnityEngine
         public Color endColor = Color.white;
         public float startWidth = 1f;
         public float endWidth = 1f;
-        public bool useWorldSpace = true;
 
         public int positionCount
         {
