@@ -36,7 +36,7 @@ namespace Tests
 
             game.Do("wait 4");
             screen = game.Screen();
-            Assert.Contains("panelResult/starsText: \"3/36\"", screen);
+            Assert.Contains("panelResult/starsText: \"3/60\"", screen);
             Assert.Contains("panelResult/stars2: image star", screen);
             Assert.Matches(@"panelResult/button(Gacha|GachaBall|FreeWater|FreeGlass|FreePencil): button -> MainFlowView\.", screen);
             Assert.Equal(3, (int)game.Get("Water.AppController.Instance").GetLevelStars(1L));
@@ -67,9 +67,9 @@ namespace Tests
         [Fact]
         public void Level_ReloadsWhenTheTimerRunsOut_ShowingTheCountdown()
         {
-            using var game = AtLevel(3);
-            // A cup under the pipe holds the water: it never reaches the glass and never runs out.
-            game.Run("swipe 0.6 2.8 1.0 0.8 2.2 0.8 2.6 2.8", "wait 4.5");
+            using var game = AtLevel(1);
+            // A cup that falls onto the glass's rim holds the water: it never reaches the glass and never runs out.
+            game.Run("swipe -0.8 0.8 -0.7 -1.0 0.7 -1.0 0.8 0.8", "wait 4.5");
             Assert.Matches("panelTimer/panelTimerText: \"[123]\"", game.Screen());
             game.Do("wait 4");
             Assert.Contains("panelGame/inkText: \"100%\"", game.Screen());
@@ -81,7 +81,7 @@ namespace Tests
         {
             using var game = AtLevel(3, "{\"hint\":{\"price\":150}}");
             game.Do("tap MainFlowView.ShowHint");
-            Assert.Contains("DrawController/Hint(Clone): line of 2 points from (2.20, 1.60) to (-0.20, -0.40)", game.Screen());
+            Assert.Contains("DrawController/Hint(Clone): line of 3 points from (2.45, 0.80) to (-1.10, -1.20)", game.Screen());
             Assert.Equal(50L, game.Get("Water.AppController.Instance.Coins"));
             game.Do("tap MainFlowView.ShowHint");
             Assert.Contains("popup: \"Hint\" \"No more hints available.\"", game.Screen());
