@@ -249,12 +249,14 @@ namespace Player
             var group = t.GetComponent<CanvasGroup>();
             if (group != null && group.alpha < 0.05f) return;
             path += t.name;
+            var angle = t.CompareTag("Drop") ? 0 : Mathf.RoundToInt(t.eulerAngles.z); // a drop is round: its turn shows nothing
+            var scale = new Vector2((float)Math.Round(t.localScale.x, 2), (float)Math.Round(t.localScale.y, 2));
+            var pose = (angle % 360 != 0 ? $" (rotated {angle}°)" : "")
+                + (scale != Vector2.one ? $" (scaled {scale.x:0.##}" + (scale.y != scale.x ? $"x{scale.y:0.##})" : ")") : "");
             foreach (var c in t.GetComponents<Component>())
             {
                 var text = Show(c);
-                if (text == null) continue;
-                var angle = Mathf.RoundToInt(t.eulerAngles.z);
-                lines.Add($"{path}: {text}" + (angle % 360 != 0 && c is Image ? $" (rotated {angle}°)" : ""));
+                if (text != null) lines.Add($"{path}: {text}{pose}");
             }
             foreach (Transform child in t) Describe(child, path + "/", lines);
         }

@@ -59,12 +59,14 @@ namespace Player
             var albeza = Add<AlbezaController>("AlbezaController");
             albeza.securePrefsKey = "water-lines";
             albeza.securePrefsSerializeKey = "water-lines-save";
-            albeza.soundClick = Clip("click");
             albeza.interstitialMethod = AlbezaController.InterstitialMethod.Timer;
             albeza.forceGDPR = forceGDPR;
             Add<Touchable>("InputBlocker", albeza.transform);
             albeza.onSecurePrefsInitialized.AddPersistentListener(app, "OnSecurePrefsInitialized");
             albeza.onButtonExClicked.AddPersistentListener(app, "OnButtonExClicked");
+            var push = Add<PushLog>("PushLog", albeza.transform);
+            albeza.onPushNotificationReceived.AddPersistentListener(push, "Received");
+            albeza.onPushNotificationOpened.AddPersistentListener(push, "Opened");
 
             Add<EventSystem>("EventSystem");
 
@@ -165,6 +167,7 @@ namespace Player
                 page.categoryPrefab = Engine.BuildAsset(() =>
                 {
                     var item = Fill(Add<LevelsCategoryItem>("Chapter"));
+                    Into(item.panelLocked, Icon(item.transform, "Lock", "lock"));
                     Wire(item, item, "OnClick");
                     return item;
                 });
@@ -362,5 +365,12 @@ namespace Player
             Text(canvas.transform, "Text", "Challenges are open: find them in the main menu!");
             Button(canvas.transform, "Skip", tutorial, "Skip", 0, -300);
         }
+    }
+
+    /// <summary>Prints the pushes AlbezaController passes on, with their payloads.</summary>
+    sealed class PushLog : MonoBehaviour
+    {
+        public void Received(object payload) => Debug.Log("[Push] received " + System.Text.Json.JsonSerializer.Serialize(payload));
+        public void Opened(object payload) => Debug.Log("[Push] opened " + System.Text.Json.JsonSerializer.Serialize(payload));
     }
 }

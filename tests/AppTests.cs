@@ -97,9 +97,9 @@ namespace Tests
         {
             using var game = new Session();
             game.Do("wait 1");
-            Assert.Contains("[Audio] play click", game.Do("tap MainController.LoadGame"));
+            Assert.Equal("[Audio] play click", game.Do("tap MainController.LoadGame").Trim());
             game.Do("wait 0.05");
-            Assert.NotEqual(1f, (float)game.Get("Water.MainController.Instance.buttonPlay.localScale").x);
+            Assert.Contains("Canvas/ButtonPlay: button -> MainController.LoadGame (scaled 0.89)", game.Screen());
         }
 
         [Fact]
@@ -107,11 +107,8 @@ namespace Tests
         {
             using var game = new Session();
             game.Do("wait 1");
-            var received = game.Listen("Albeza.AlbezaController.Instance.onPushNotificationReceived");
-            var opened = game.Listen("Albeza.AlbezaController.Instance.onPushNotificationOpened");
-            game.Run("tap AlbezaController.OnNotificationReceived {\"campaign\":\"spring\"}", "tap AlbezaController.OnOpenedFromPushNotification {\"campaign\":\"fall\"}");
-            Assert.Equal("spring", ((dynamic)Assert.Single(received))["campaign"]);
-            Assert.Equal("fall", ((dynamic)Assert.Single(opened))["campaign"]);
+            Assert.Contains("[Push] received {\"campaign\":\"spring\"}", game.Do("tap AlbezaController.OnNotificationReceived {\"campaign\":\"spring\"}"));
+            Assert.Contains("[Push] opened {\"campaign\":\"fall\"}", game.Do("tap AlbezaController.OnOpenedFromPushNotification {\"campaign\":\"fall\"}"));
         }
 
         [Fact]

@@ -67,8 +67,11 @@ namespace Tests
 
         static (string face, int score, long coins) Flip(Session game, string swipe)
         {
-            game.Run(swipe, "wait 3");
+            game.Run(swipe, "wait 0.3");
+            Assert.Matches(@"Glass/Body: sprite \w+ \(rotated \d+°\)", game.Screen());
+            game.Do("wait 2.7");
             var screen = game.Screen();
+            Assert.Matches(@"Glass/Body: sprite \w+\r?\n", screen);
             var face = Regex.Match(screen, @"Glass/Face: sprite (\w+)").Groups[1].Value;
             var score = int.Parse(Regex.Match(screen, @"scoreText: ""(\d+)""").Groups[1].Value);
             return (face, score, game.Get("Water.AppController.Instance.Coins"));

@@ -153,6 +153,7 @@ namespace Tests
             Assert.Contains("Chapter(Clone)/previewImage: texture 256x256", screen);
             Assert.Contains("Chapter(Clone)/starsText: \"3/30\"", screen);
             Assert.Contains("Chapter(Clone)/levelsText: \"11-20\"", screen);
+            Assert.Contains("Chapter(Clone)/panelLocked/Lock: image lock", screen);
             game.Do("tap LevelsCategoryItem#1.OnClick");
             Assert.Contains("popup: \"Locked\" \"Collect 24 stars to unlock more levels.\"", game.Screen());
 

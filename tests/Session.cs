@@ -77,22 +77,6 @@ namespace Tests
         public object Call(string type, string method, params object[] args)
             => Type(type).GetMethod(method, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
 
-        /// <summary>Records each payload an event of the running program raises.</summary>
-        public System.Collections.Generic.List<object> Listen(string eventPath)
-        {
-            var recorder = new Recorder();
-            var e = (object)Get(eventPath);
-            var add = e.GetType().GetMethod("AddListener");
-            add.Invoke(e, new object[] { Delegate.CreateDelegate(add.GetParameters()[0].ParameterType, recorder, nameof(Recorder.Record)) });
-            return recorder.Payloads;
-        }
-
-        sealed class Recorder
-        {
-            public readonly System.Collections.Generic.List<object> Payloads = new System.Collections.Generic.List<object>();
-            public void Record(object payload) => Payloads.Add(payload);
-        }
-
         Type Type(string name) => context.Assemblies.Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
 
         static object Member(Type type, object target, string name)

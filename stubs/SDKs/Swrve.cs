@@ -15,7 +15,11 @@ public enum AndroidPushProvider
     GOOGLE_FIREBASE
 }
 
-public interface ISwrvePushNotificationListener { }
+public interface ISwrvePushNotificationListener
+{
+    void OnNotificationReceived(Dictionary<string, object> notificationJson);
+    void OnOpenedFromPushNotification(Dictionary<string, object> notificationJson);
+}
 
 public class SwrveConfig
 {
@@ -34,7 +38,7 @@ public class SwrveComponent
     public void Init(int appId, string apiKey, SwrveConfig config)
     {
         SdkLog.Print("Swrve", $"Init appId={appId} push={config.PushNotificationEnabled} provider={config.AndroidPushProvider}");
-        SDK = new SwrveSDK(config);
+        SDK = new SwrveSDK();
     }
 }
 
@@ -42,12 +46,8 @@ public class SwrveSDK
 {
     public readonly SwrveResourceManager ResourceManager;
 
-    /// <summary>The push listener given in the config; a push arriving would be handed to it.</summary>
-    public ISwrvePushNotificationListener PushNotificationListener { get; }
-
-    internal SwrveSDK(SwrveConfig config)
+    internal SwrveSDK()
     {
-        PushNotificationListener = config.PushNotificationListener;
         ResourceManager = new SwrveResourceManager(Path.Combine(Application.persistentDataPath, "swrve_resources.json"));
     }
 

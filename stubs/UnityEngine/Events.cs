@@ -55,7 +55,6 @@ namespace UnityEngine.Events
     }
 
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
     public class UnityEvent : UnityEventBase
@@ -71,11 +70,9 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => AddRuntime(call);
         public void Invoke(T0 arg0)
         {
             InvokeAll(new object[] { arg0 });
-            foreach (UnityAction<T0> a in Runtime) a(arg0);
         }
     }
 }
