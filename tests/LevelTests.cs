@@ -31,6 +31,7 @@ namespace Tests
             game.Run("swipe -2 -4 -1 -4", "wait 2.5");
             var screen = game.Screen();
             Assert.DoesNotContain("Tutorial", screen);
+            Assert.DoesNotContain("from (-2.00, -4.00)", screen);
             Assert.Contains("LevelController/Glass/Face: sprite face_happy", screen);
             Assert.Matches(@"Waters/drop\(Clone\) x\d+", screen);
 
