@@ -1,5 +1,5 @@
 // Stand-in for DOTween (DG.Tweening): tweens and sequences advanced by the frame loop over their
-// duration. Every ease is linear (the ease set is only stored). A tween's end value is exact; punch
+// duration. Every ease is linear (the ease set is not read). A tween's end value is exact; punch
 // tweens return to their start; a tween whose target is destroyed stops without callbacks.
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InQuad, InOutQuint, InBack, OutBack, OutBounce }
+    public enum Ease { Linear, InQuad, InOutQuint, InBack, OutBack, OutBounce }
 
     public enum RotateMode { Fast, LocalAxisAdd }
 
@@ -21,8 +21,6 @@ namespace DG.Tweening
         internal object target;
         internal float duration;
         internal int loops = 1;
-        internal Ease ease = Ease.Unset;
-        internal float overshoot;
         internal TweenCallback onComplete, onUpdate;
         internal bool active = true;
         internal Sequence parent;
@@ -199,18 +197,9 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween
-        {
-            t.ease = ease;
-            return t;
-        }
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween => t;
 
-        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween
-        {
-            t.ease = ease;
-            t.overshoot = overshoot;
-            return t;
-        }
+        public static T SetEase<T>(this T t, Ease ease, float overshoot) where T : Tween => t;
 
         public static T SetLoops<T>(this T t, int loops) where T : Tween
         {
@@ -332,14 +321,10 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills the tweens animating this target (also ones nested in sequences); no OnComplete.</summary>
-        public static int DOKill(this Component target, bool complete = false)
+        public static int DOKill(this Component target)
         {
             var list = DOTween.OnTarget(target).ToList();
-            foreach (var t in list)
-            {
-                if (complete) t.DoComplete(false);
-                t.Finish(false);
-            }
+            foreach (var t in list) t.Finish(false);
             return list.Count;
         }
 

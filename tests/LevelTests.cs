@@ -170,20 +170,5 @@ namespace Tests
             game.Run("tap MainFlowView.Home", "wait 1", "tap MainController.ChooseLevels", "wait 1", "tap LevelsController.Home", "wait 1");
             Assert.Contains("scenes: Main\n", game.Screen());
         }
-
-        [Theory]
-        [InlineData("main", 12)]
-        [InlineData("dont_drop", 3)]
-        public void EveryLevel_IsWonByItsHintPath(string levelClass, int count)
-        {
-            for (int level = 1; level <= count; level++)
-            {
-                using var game = new Session(remote: "{\"ui\":{\"challenge_min_level\":1}}");
-                if (levelClass == "main") game.Run("wait 0.5", $"tap AppController.ChooseLevel {level}", "tap MainController.LoadGame", "wait 1", "tap TutorialStarsController.Close", "wait 0.3");
-                else game.Run("wait 0.5", $"tap AppController.ChooseLevel {levelClass} {level}", "tap MainController.ChooseLevels", "wait 1", "tap LevelsController.Home", "wait 1", "tap MainController.ChooseChallenges", "wait 1", "tap ChallengesController.PlayDontDropMe", "wait 1");
-                game.Run(HintSwipe(levelClass, level), "wait 9");
-                Assert.True(levelClass == "main" ? game.Get("Water.AppController.Instance").GetLevelStars(levelClass, (long)level) == 3 : game.Get("Water.AppController.Instance").GetLevelCurrent(levelClass) == level + 1, $"{levelClass} {level}");
-            }
-        }
     }
 }

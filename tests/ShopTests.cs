@@ -43,16 +43,20 @@ namespace Tests
             Assert.Contains("popup: \"Purchase\" \"Thank you for the purchase!\"", game.Screen());
             Assert.Equal(1100L, game.Get("Water.AppController.Instance.Coins"));
 
-            for (int i = 0; i < 2; i++)
-            {
-                game.Run("popup Ok", "tap IAPItem#0.OnClick");
-                game.Call("UnityEngine.Purchasing.StoreStandIn", "PayPending", Id + "bundle.1");
-                game.Do("wait 1");
-            }
+            game.Run("popup Ok", "tap IAPItem#0.OnClick");
+            Assert.True((bool)game.Call("UnityEngine.Purchasing.StoreStandIn", "PayPending", Id + "bundle.1"));
+            game.Run("wait 1", "popup Ok");
             Assert.Equal(4100L, game.Get("Water.AppController.Instance.Coins"));
             Assert.Equal(15L, game.Get("Water.AppController.Instance.Hints"));
             Assert.DoesNotContain("Shop/Bundle", game.Screen());
             Assert.True(game.Get("Albeza.AlbezaController.Instance.HasRemoveAds"));
+
+            // Its button is hidden now; a second bundle, bought the way that button buys it, grants nothing.
+            game.Do($"tap IAPManager.Purchase {Id}bundle.1");
+            Assert.True((bool)game.Call("UnityEngine.Purchasing.StoreStandIn", "PayPending", Id + "bundle.1"));
+            Assert.Contains("callback Success", game.Do("wait 1"));
+            Assert.Equal(4100L, game.Get("Water.AppController.Instance.Coins"));
+            Assert.Equal(15L, game.Get("Water.AppController.Instance.Hints"));
         }
 
         [Fact]

@@ -41,11 +41,6 @@ namespace Water
                 }
             }
 
-            public override string Serialize()
-            {
-                return JsonUtility.ToJson(data);
-            }
-
             [Serializable]
             public struct Data
             {

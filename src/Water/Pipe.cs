@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Five;
 using UnityEngine;
 
@@ -46,7 +47,8 @@ namespace Water
                     return;
                 }
 
-                foreach (Transform drop in waterContainer)
+                // A copy: each UnSpawn takes a drop out of the container.
+                foreach (Transform drop in waterContainer.Cast<Transform>().ToArray())
                 {
                     SceneSingleton<Spawner>.Instance.UnSpawn(drop.gameObject);
                 }
@@ -85,11 +87,6 @@ namespace Water
                     this.data = JsonUtility.FromJson<Data>(data);
                     waterCount = this.data.waterCount;
                 }
-            }
-
-            public override string Serialize()
-            {
-                return JsonUtility.ToJson(data);
             }
 
             [Serializable]

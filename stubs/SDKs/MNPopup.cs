@@ -76,7 +76,7 @@ public class MNRateUsPopup
 {
     readonly string title, message, rate, decline, remind;
     string appUrl;
-    MNPopup.MNPopupAction onRate, onDecline, onRemind, onDismiss;
+    MNPopup.MNPopupAction onRate, onDecline, onRemind;
 
     public MNRateUsPopup(string title, string message, string rateUs, string decline, string remind)
     {
@@ -91,8 +91,8 @@ public class MNRateUsPopup
     public void AddRateUsListener(MNPopup.MNPopupAction callback) => onRate = callback;
     public void AddDeclineListener(MNPopup.MNPopupAction callback) => onDecline = callback;
     public void AddRemindListener(MNPopup.MNPopupAction callback) => onRemind = callback;
-    /// <summary>Kept for a dismissal (back button), which no label press makes.</summary>
-    public void AddDismissListener(MNPopup.MNPopupAction callback) => onDismiss = callback;
+    /// <summary>Not kept: no label press is a dismissal (back button), and nothing else dismisses.</summary>
+    public void AddDismissListener(MNPopup.MNPopupAction callback) { }
 
     public void Show()
     {

@@ -49,20 +49,16 @@ namespace UnityEngine.Purchasing
     public class ProductDefinition
     {
         public string id { get; }
-        public ProductType type { get; }
 
-        public ProductDefinition(string id, ProductType type)
+        public ProductDefinition(string id)
         {
             this.id = id;
-            this.type = type;
         }
     }
 
     public class ProductMetadata
     {
         public string localizedPriceString { get; internal set; } = "";
-        public string localizedTitle { get; internal set; } = "";
-        public string localizedDescription { get; internal set; } = "";
         public string isoCurrencyCode { get; internal set; } = "";
         public decimal localizedPrice { get; internal set; }
     }
@@ -102,7 +98,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            if (definitions.All(d => d.id != id)) definitions.Add(new ProductDefinition(id, type));
+            if (definitions.All(d => d.id != id)) definitions.Add(new ProductDefinition(id));
             return this;
         }
     }
@@ -179,8 +175,6 @@ namespace UnityEngine.Purchasing
                     product.metadata.localizedPriceString = (string)entry["price"];
                     product.metadata.localizedPrice = (decimal)entry["priceValue"];
                     product.metadata.isoCurrencyCode = (string)entry["currency"];
-                    product.metadata.localizedTitle = (string)entry["title"] ?? "";
-                    product.metadata.localizedDescription = (string)entry["description"] ?? "";
                 }
                 products.Add(product);
             }
@@ -214,7 +208,7 @@ namespace UnityEngine.Purchasing
             var product = store.products.WithID(productId);
             if (product == null || !product.availableToPurchase)
             {
-                Fail(product ?? new Product(new ProductDefinition(productId, ProductType.Consumable)), PurchaseFailureReason.ProductUnavailable);
+                Fail(product ?? new Product(new ProductDefinition(productId)), PurchaseFailureReason.ProductUnavailable);
                 return;
             }
             if (pending.Any(p => p.product == product))

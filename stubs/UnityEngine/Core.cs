@@ -92,7 +92,6 @@ namespace UnityEngine
         public static int width { get; set; } = 720;
         public static int height { get; set; } = 1280;
         public static float dpi { get; set; } = 320;
-        public static Rect safeArea => new Rect(0, 0, width, height);
     }
 
     public static class Application
@@ -156,7 +155,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; }
-        public byte[] bytes { get; internal set; }
     }
 
     public static class Resources
@@ -191,7 +189,7 @@ namespace UnityEngine
             var file = Directory.GetFiles(dir).OrderBy(f => f).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name);
             if (file == null) return null;
             if (type == typeof(TextAsset))
-                return new TextAsset { name = name, text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+                return new TextAsset { name = name, text = File.ReadAllText(file) };
             if (type == typeof(Texture2D) || type == typeof(Sprite))
             {
                 var tex = new Texture2D(1, 1) { name = name };
@@ -251,9 +249,7 @@ namespace UnityEngine
                     f.SetValue(target, Read(value, f.FieldType));
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : Write(obj, obj.GetType()).ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint });
+        public static string ToJson(object obj) => obj == null ? "" : Write(obj, obj.GetType()).ToJsonString();
 
         static JsonNode Write(object v, Type type)
         {

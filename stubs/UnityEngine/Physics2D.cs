@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
 
-    public enum ForceMode2D { Force = 0, Impulse = 1 }
+    public enum ForceMode2D { Impulse = 1 }
 
     public static class Physics2D
     {
@@ -20,8 +20,8 @@ namespace UnityEngine
         /// <summary>Caps the linear speed of every body (units per second).</summary>
         public static float maxTranslationSpeed { get; set; } = 100f;
 
-        /// <summary>A zero direction tests the point: the top collider containing it.</summary>
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => PhysicsWorld2D.Raycast(origin, direction);
+        /// <summary>Tests the point only (the direction is not read): the top collider containing it.</summary>
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => PhysicsWorld2D.Raycast(origin);
     }
 
     public struct ContactFilter2D
@@ -32,25 +32,19 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        internal ContactPoint2D(Vector2 point, Vector2 normal) { this.point = point; this.normal = normal; }
+        internal ContactPoint2D(Vector2 point) { this.point = point; }
         public Vector2 point { get; }
-        /// <summary>Points from the other collider towards this one.</summary>
-        public Vector2 normal { get; }
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
     }
 
     public class Collision2D
     {
         public GameObject gameObject { get; internal set; }
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody { get; internal set; }
-        public Vector2 relativeVelocity { get; internal set; }
         public ContactPoint2D[] contacts { get; internal set; }
     }
 
@@ -59,13 +53,11 @@ namespace UnityEngine
         [SerializeField] internal RigidbodyType2D m_BodyType = RigidbodyType2D.Dynamic;
         [SerializeField] internal bool m_Simulated = true;
         [SerializeField] internal float m_Mass = 1f;
-        [SerializeField] internal float m_GravityScale = 1f;
-        [SerializeField] internal float m_LinearDrag;
         [SerializeField] internal float m_AngularDrag = 0.05f;
 
         // Runtime state (not cloned); angular velocity in degrees per second as Unity reports it.
-        internal Vector2 m_Velocity, m_Force;
-        internal float m_AngularVelocity, m_Torque;
+        internal Vector2 m_Velocity;
+        internal float m_AngularVelocity;
         internal bool m_HasMovePosition, m_HasMoveRotation;
         internal Vector2 m_MovePosition;
         internal float m_MoveRotation;
@@ -95,17 +87,14 @@ namespace UnityEngine
             set => transform.rotation = Quaternion.Euler(0, 0, value);
         }
 
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+        public void AddForce(Vector2 force, ForceMode2D mode)
         {
-            if (m_BodyType != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Impulse) m_Velocity += force / m_Mass;
-            else m_Force += force;
+            if (m_BodyType == RigidbodyType2D.Dynamic) m_Velocity += force / m_Mass;
         }
 
-        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
+        public void AddTorque(float torque, ForceMode2D mode)
         {
             if (m_BodyType != RigidbodyType2D.Dynamic) return;
-            if (mode == ForceMode2D.Force) { m_Torque += torque; return; }
             float inertia = PhysicsWorld2D.Inertia(this);
             if (inertia > 0) m_AngularVelocity += torque / inertia * Mathf.Rad2Deg;
         }
@@ -203,7 +192,7 @@ namespace UnityEngine
     {
         public Collider2D a, b;
         public Rigidbody2D ra, rb;
-        public Vector2 point, normal, relative;  // normal from b to a; relative = velocity of b seen from a
+        public Vector2 point;
     }
 
     internal static class PhysicsWorld2D
@@ -375,59 +364,25 @@ namespace UnityEngine
             return count;
         }
 
-        internal static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
+        internal static RaycastHit2D Raycast(Vector2 origin)
         {
             var hit = new RaycastHit2D();
-            float best = float.PositiveInfinity, bestZ = float.PositiveInfinity;
-            var d = direction.normalized;
+            float bestZ = float.PositiveInfinity;
             for (int i = 0; i < allColliders.Count; i++)
             {
                 var col = allColliders[i];
                 // Layer 2 is Ignore Raycast.
                 if (!Live(col, out _) || col.gameObject.layer == 2) continue;
                 WorldShape(col, out var s);
-                float t = d == Vector2.zero ? (Contains(ref s, origin.x, origin.y) ? 0 : -1) : RayHit(ref s, origin, d);
-                if (t < 0) continue;
+                if (!Contains(ref s, origin.x, origin.y)) continue;
                 float z = col.transform.position.z;
-                if (t < best || (t == best && z < bestZ))
+                if (z < bestZ)
                 {
-                    best = t;
                     bestZ = z;
                     hit.collider = col;
-                    hit.point = origin + d * t;
                 }
             }
             return hit;
-        }
-
-        /// <summary>Distance along the unit ray to the shape (0 when it starts inside), -1 for a miss.</summary>
-        static float RayHit(ref Shape2D s, Vector2 o, Vector2 d)
-        {
-            if (Contains(ref s, o.x, o.y)) return 0;
-            float dx = o.x - s.cx, dy = o.y - s.cy;
-            if (s.circle)
-            {
-                float b = dx * d.x + dy * d.y, c = dx * dx + dy * dy - s.hx * s.hx, disc = b * b - c;
-                if (disc < 0) return -1;
-                float t = -b - (float)Math.Sqrt(disc);
-                return t >= 0 ? t : -1;
-            }
-            // Slabs in the box's frame.
-            float lox = dx * s.ux + dy * s.uy, loy = -dx * s.uy + dy * s.ux;
-            float ldx = d.x * s.ux + d.y * s.uy, ldy = -d.x * s.uy + d.y * s.ux;
-            float tmin = 0, tmax = float.PositiveInfinity;
-            if (!Slab(lox, ldx, s.hx, ref tmin, ref tmax) || !Slab(loy, ldy, s.hy, ref tmin, ref tmax)) return -1;
-            return tmin;
-        }
-
-        static bool Slab(float o, float d, float h, ref float tmin, ref float tmax)
-        {
-            if (Math.Abs(d) < 1e-9f) return Math.Abs(o) <= h;
-            float t1 = (-h - o) / d, t2 = (h - o) / d;
-            if (t1 > t2) (t1, t2) = (t2, t1);
-            tmin = Math.Max(tmin, t1);
-            tmax = Math.Min(tmax, t2);
-            return tmin <= tmax;
         }
 
         // ---------------- narrow phase ----------------
@@ -696,13 +651,9 @@ namespace UnityEngine
                 if (rb.m_BodyType == RigidbodyType2D.Static) continue;
                 if (rb.dynamic)
                 {
-                    rb.vx += (g.x * rb.m_GravityScale + rb.m_Force.x * rb.invMass) * h;
-                    rb.vy += (g.y * rb.m_GravityScale + rb.m_Force.y * rb.invMass) * h;
-                    rb.w += rb.m_Torque * rb.invInertia * h;
-                    float drag = 1f / (1f + h * rb.m_LinearDrag), spin = 1f / (1f + h * rb.m_AngularDrag);
-                    rb.vx *= drag;
-                    rb.vy *= drag;
-                    rb.w *= spin;
+                    rb.vx += g.x * h;
+                    rb.vy += g.y * h;
+                    rb.w *= 1f / (1f + h * rb.m_AngularDrag);
                     float speed2 = rb.vx * rb.vx + rb.vy * rb.vy;
                     if (speed2 > cap * cap)
                     {
@@ -825,15 +776,12 @@ namespace UnityEngine
             long key = Key(a.col, b.col);
             if (touches.ContainsKey(key)) return;
             var ra = a.body; var rb = b.body;
-            float rax = m.p1x - ra.px, ray = m.p1y - ra.py, rbx = m.p1x - rb.px, rby = m.p1y - rb.py;
             touches[key] = new Touch2D
             {
                 a = a.col, b = b.col,
                 ra = ra == ground ? null : ra,
                 rb = rb == ground ? null : rb,
                 point = new Vector2(m.p1x, m.p1y),
-                normal = new Vector2(m.nx, m.ny),
-                relative = new Vector2(rb.vx - rb.w * rby - (ra.vx - ra.w * ray), rb.vy + rb.w * rbx - (ra.vy + ra.w * rax)),
             };
         }
 
@@ -1001,8 +949,6 @@ namespace UnityEngine
                     rb.m_Velocity = new Vector2(rb.vx, rb.vy);
                     rb.m_AngularVelocity = rb.w * Mathf.Rad2Deg;
                 }
-                rb.m_Force = Vector2.zero;
-                rb.m_Torque = 0;
                 var t = rb.transform;
                 if (rb.px != rb.startX || rb.py != rb.startY || rb.angle != rb.startAngle)
                     t.position = new Vector3(rb.px - rb.lcx * rb.cos + rb.lcy * rb.sin, rb.py - rb.lcx * rb.sin - rb.lcy * rb.cos, t.position.z);
@@ -1029,12 +975,12 @@ namespace UnityEngine
 
         static void Send(Touch2D t, string message)
         {
-            SendSide(t.a, t.ra, t.b, t.rb, t.point, t.normal, t.relative, message);
-            SendSide(t.b, t.rb, t.a, t.ra, t.point, -t.normal, -t.relative, message);
+            SendSide(t.a, t.ra, t.b, t.rb, t.point, message);
+            SendSide(t.b, t.rb, t.a, t.ra, t.point, message);
         }
 
         static void SendSide(Collider2D self, Rigidbody2D selfBody, Collider2D other, Rigidbody2D otherBody,
-            Vector2 point, Vector2 normal, Vector2 relative, string message)
+            Vector2 point, string message)
         {
             if (self.m_destroyed) return;
             var go = self.gameObject;
@@ -1045,11 +991,8 @@ namespace UnityEngine
             var collision = new Collision2D
             {
                 collider = other,
-                otherCollider = self,
-                rigidbody = otherBody,
                 gameObject = otherBody != null ? otherBody.gameObject : other.gameObject,
-                relativeVelocity = relative,
-                contacts = new[] { new ContactPoint2D(point, normal) },
+                contacts = new[] { new ContactPoint2D(point) },
             };
             if (toSelf) go.SendMessage(message, collision);
             if (toBody) bodyGo.SendMessage(message, collision);

@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public bool orthographic = true;
         public float orthographicSize = 5f;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
@@ -38,17 +37,13 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public int sortingOrder;
         public string sortingLayerName = "Default";
     }
-
-    public enum SpriteDrawMode { Simple }
 
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public SpriteDrawMode drawMode;
         public Vector2 size = Vector2.one;
     }
 

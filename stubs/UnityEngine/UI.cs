@@ -44,13 +44,11 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public int sortingOrder;
     }
 
     public sealed class CanvasGroup : Behaviour
     {
         [SerializeField] float m_Alpha = 1f;
-        public bool interactable = true;
         public bool blocksRaycasts = true;
 
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
@@ -62,7 +60,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        public bool raycastTarget = true;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public RectTransform rectTransform => transform as RectTransform;
@@ -87,7 +84,6 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
 
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
@@ -96,19 +92,6 @@ namespace UnityEngine.UI
         protected virtual void Awake()
         {
             if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>();
-        }
-
-        /// <summary>Interactable, and every enabled CanvasGroup above it allows interaction.</summary>
-        public virtual bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var group = t.gameObject.GetComponent<CanvasGroup>();
-                if (group == null || !group.enabled) continue;
-                if (!group.interactable) return false;
-            }
-            return true;
         }
     }
 
@@ -123,7 +106,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (!IsActive() || !IsInteractable()) return;
+            if (!IsActive()) return;
             m_OnClick.Invoke();
         }
     }

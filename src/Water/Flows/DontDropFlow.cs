@@ -4,14 +4,12 @@ using Five;
 using Water.Items;
 using Water.Flows.Views;
 
-namespace Water.Flows
-{
+namespace Water.Flows {
     /// <summary>
     /// Don't Drop Me: the balls wait until the first line is drawn, then they must not fall before
     /// the level's time runs out.
     /// </summary>
-    public class DontDropFlow : BaseFlow
-    {
+    public class DontDropFlow : BaseFlow {
         /// <summary>
         /// Set by the view when a hint was bought; a retried level shows it again without a charge.
         /// </summary>
@@ -20,23 +18,19 @@ namespace Water.Flows
         private List<Rigidbody2D> balls = new List<Rigidbody2D>();
         private bool hasFallen;
 
-        private DontDropFlowView View
-        {
+        private DontDropFlowView View {
             get { return GameController.Instance.View.As<DontDropFlowView>(); }
         }
 
-        public override void OnInitialized()
-        {
+        public override void OnInitialized() {
             GameController.Instance.DisableTimer();
             DrawController.Instance.onDrawEnded.AddListener(() => View.HideTutorial());
             AppController.Instance.LogPlayChallengeEvent();
         }
 
-        public override void OnItemSpawned(Item item)
-        {
+        public override void OnItemSpawned(Item item) {
             var stopper = item.GetComponent<Rigidbody2DStopper>();
-            if (stopper != null)
-            {
+            if (stopper != null) {
                 stopper.onDisabled.AddListener(() => hasFallen = true);
                 var rb = item.GetComponent<Rigidbody2D>();
                 rb.simulated = false;
@@ -44,27 +38,21 @@ namespace Water.Flows
             }
         }
 
-        public override void OnReady()
-        {
-            if (showHintOnRetry && Hint())
-            {
+        public override void OnReady() {
+            if (showHintOnRetry && Hint()) {
                 View.MarkHintShown();
             }
         }
 
-        public override void OnSimulationStarted()
-        {
-            for (int i = 0; i < balls.Count; i++)
-            {
+        public override void OnSimulationStarted() {
+            for (int i = 0; i < balls.Count; i++) {
                 balls[i].simulated = true;
             }
         }
 
-        public override State OnUpdate()
-        {
+        public override State OnUpdate() {
             var remaining = GameController.Instance.SimulationMaxDuration - LevelController.Instance.SimulationTime;
-            if (hasFallen || remaining <= 0)
-            {
+            if (hasFallen || remaining <= 0) {
                 View.HideTimer();
                 return hasFallen ? State.Failed : State.Completed;
             }
@@ -76,8 +64,7 @@ namespace Water.Flows
         /// <summary>
         /// Shows the level's hint path; false when there is none or it is already shown.
         /// </summary>
-        public bool Hint()
-        {
+        public bool Hint() {
             return DrawController.Instance.Hint();
         }
     }
