@@ -1,7 +1,7 @@
 // Stand-in for Unity's 2D physics (UnityEngine: Physics2D, Rigidbody2D, Collider2D, CircleCollider2D,
 // BoxCollider2D, Collision2D, ContactPoint2D, ContactFilter2D, RaycastHit2D). A plain rigid-body solver run
-// on the engine's fixed step: circles and boxes, dynamic bodies pushed out along the shallowest normal,
-// approaching velocity removed (no bounce), crude friction, spin damped on contact, no joints.
+// on the engine's fixed step: circles and boxes, a dynamic body turning about its centre of mass (from its solid colliders),
+// bodies pushed out along the shallowest normal, approaching velocity removed (no bounce), crude friction, spin damped on contact, no joints.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
