@@ -43,7 +43,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup => time;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
 
         internal static void Advance(float dt)
         {
