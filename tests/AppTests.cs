@@ -30,6 +30,7 @@ namespace Tests
             game.Run("tap ToggleSetting#0.Toggle", "tap GDPRController.AcceptNewSettings", "wait 1");
             Assert.Contains("[AppsFlyer] startSDK", game.Log);
             Assert.Contains("[Swrve] NamedEvent ui.gameplayReady", game.Log);
+            Assert.Contains("[UnityAnalytics] Analytics.enabled = True", game.Log);
         }
 
         [Fact]
@@ -52,6 +53,10 @@ namespace Tests
             screen = game.Screen();
             Assert.Contains("scenes: Main\n", screen);
             Assert.Contains("Canvas/PanelCoins/Value: \"200\"", screen);
+
+            File.WriteAllText(Path.Combine(game.Data, "cloud_prefs.json"), "{\"data\":\"" + Convert.ToBase64String(new byte[64]) + "\"}");
+            game.Run("tap MainController.ShowSettings", "wait 1", "tap SettingsController.LoadProgress", "popup Load", "popup Ok");
+            Assert.Contains("popup: \"Error\" \"The saved data could not be loaded.\"", game.Screen());
         }
 
         [Fact]
@@ -114,9 +119,13 @@ namespace Tests
         [Fact]
         public void Interstitials_FollowTheRemoteMode_AndStopWithRemoveAds()
         {
-            using var game = new Session(remote: "{\"ads\":{\"interstitial_mode\":0}}");
-            game.Run("wait 1", "tap MainController.LoadGame", "wait 1", "swipe -2 -4 -1 -4", "wait 7");
+            using var game = new Session(remote: "{\"ads\":{\"interstitial_mode\":0,\"interstitial_repeat\":2}}");
+            game.Run("wait 1", "tap MainController.LoadGame", "wait 1");
+            ((Action<string>)game.Get("MoPubManager.OnInterstitialLoadedEvent"))("");
+            game.Run("swipe -2 -4 -1 -4", "wait 7");
             Assert.Equal("Counter", game.Get("Albeza.AlbezaController.Instance.interstitialMethod").ToString());
+            Assert.DoesNotContain("ShowInterstitialAd", game.Log);
+            game.Run("tap MainFlowView.Retry", "wait 1.5", "swipe -2 -4 -1 -4", "wait 7");
             Assert.Contains("[MoPub] ShowInterstitialAd", game.Log);
 
             game.Run("tap MainFlowView.Shop", "wait 1", "tap ButtonRemoveAds.OnClick");

@@ -729,7 +729,7 @@ namespace Albeza
             // Unity Analytics
             try
             {
-                Analytics.enabled &= analytics;
+                Analytics.enabled = analytics;
             }
             catch (Exception e)
             {
@@ -738,7 +738,7 @@ namespace Albeza
 
             try
             {
-                Analytics.deviceStatsEnabled &= analytics;
+                Analytics.deviceStatsEnabled = analytics;
             }
             catch (Exception e)
             {
@@ -747,7 +747,7 @@ namespace Albeza
 
             try
             {
-                Analytics.limitUserTracking |= !analytics;
+                Analytics.limitUserTracking = !analytics;
             }
             catch (Exception e)
             {
@@ -757,7 +757,7 @@ namespace Albeza
             // Unity Performance Reporting
             try
             {
-                PerformanceReporting.enabled &= analytics;
+                PerformanceReporting.enabled = analytics;
             }
             catch (MissingMethodException)
             {
@@ -1310,10 +1310,9 @@ namespace Albeza
                 if (isInterstitialAdAvailable)
                 {
                     isWatchingAd = true;
+                    MoPubAndroid.ShowInterstitialAd(unitId);
                 }
             }
-
-            MoPubAndroid.ShowInterstitialAd(unitId);
         }
 
         #endregion

@@ -90,8 +90,8 @@ namespace Albeza
         {
             get
             {
-                // If lastTrackTime is still null the default is tick zero, which would add the
-                // whole current time; InitializeSession sets it first.
+                // A read before InitializeSession runs it first, so the mark is never tick zero.
+                InitializeSession();
                 long add = SecurePrefs.AddLong(PrefsActiveTime, DateTime.UtcNow.Ticks - lastTrackTime.GetValueOrDefault().Ticks);
                 lastTrackTime = DateTime.UtcNow;
                 return add;

@@ -1105,6 +1105,12 @@ namespace Water
                     catch (Exception ex)
                     {
                         Debug.LogError("Error parsing save file: " + ex.Message);
+                        MNPopup failed = new MNPopup("Error", "The saved data could not be loaded.");
+                        failed.AddAction("Ok", () =>
+                        {
+
+                        });
+                        failed.Show();
                     }
                 });
                 popup.Show();
@@ -1275,8 +1281,7 @@ namespace Water
         }
 
         /// <summary>
-        /// If no GalriTraUtils exists, a "Singletons" object carrying one is built and then
-        /// Instantiate makes a copy, so the scene ends up with two such objects.
+        /// If no GalriTraUtils exists, a "Singletons" object carrying one is built.
         /// </summary>
         private void OnEnable()
         {
@@ -1284,7 +1289,6 @@ namespace Water
             {
                 var singletons = new GameObject("Singletons");
                 singletons.AddComponent<GalriTraUtils>();
-                Instantiate(singletons);
             }
         }
         

@@ -17,6 +17,7 @@ namespace Water
             /// <summary>
             /// Concrete subclass needed because Unity cannot serialize a generic UnityEvent.
             /// </summary>
+            [System.Serializable]
             public class OnContactEvent : UnityEvent<GameObject> { }
 
             float lastAudioPlayTime = 0f;

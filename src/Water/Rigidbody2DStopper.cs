@@ -35,8 +35,8 @@ namespace Water
 				return;
 			}
 
-			// Objects that fall below y -9 stop simulating and fire onDisabled exactly once, since
-			// the component disables itself first.
+			// Objects that fall below y -9 stop simulating and fire onDisabled once, since the
+			// component disables itself first; an unspawned one is enabled again for its next spawn.
 			if(rb.position.y < -9f) {
 				rb.simulated = false;
 				
@@ -50,6 +50,8 @@ namespace Water
 					onDisabled.Invoke();
 					if(unSpawnOnDisabled) {
 						Five.SceneSingleton<Five.Spawner>.Instance.UnSpawn(gameObject);
+						// Enabled again while pooled, so OnEnable runs when it is spawned again.
+						enabled = true;
 					}
 				}
 			}

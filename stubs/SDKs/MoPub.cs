@@ -77,7 +77,7 @@ public static class MoPubAndroid
     public static void LoadBannerPluginsForAdUnits(string[] adUnitIds) => Print("LoadBannerPluginsForAdUnits " + List(adUnitIds));
 
     public static void RequestInterstitialAd(string adUnitId) => Print("RequestInterstitialAd " + adUnitId);
-    public static void ShowInterstitialAd(string adUnitId) => Print("ShowInterstitialAd " + adUnitId + " (none loaded)");
+    public static void ShowInterstitialAd(string adUnitId) => Print("ShowInterstitialAd " + adUnitId);
     public static void RequestRewardedVideo(string adUnitId) => Print("RequestRewardedVideo " + adUnitId);
     public static bool HasRewardedVideo(string adUnitId) => false;
     public static void CreateBanner(string adUnitId, MoPub.AdPosition position) => Print($"CreateBanner {adUnitId} {position}");

@@ -59,8 +59,8 @@ namespace Water.Flows {
                 lastPower = currentPower;
             }
 
-            // Decay
-            currentPower -= Time.deltaTime * 100f;
+            // Decay: the bar falls by at most 100 a second, and never below the power generated.
+            currentPower = Mathf.Max(currentPower, view.powerBar.value - Time.deltaTime * 100f);
 
             view.powerBar.value = currentPower;
 
