@@ -1184,9 +1184,9 @@ namespace Water
                 cycles[i] = ((int)list[i]).ToString();
             }
 
-            string temp2 = string.Join(",", cycles);
-            SecurePrefs.SetString(FreePrizeCyclePrefsKey, temp2);
-            return temp2;
+            string cyclePrefs = string.Join(",", cycles);
+            SecurePrefs.SetString(FreePrizeCyclePrefsKey, cyclePrefs);
+            return cyclePrefs;
         }
 
         /// <summary>

@@ -92,23 +92,23 @@ namespace Water
             // destroyed item.
             while (this.levelItems.Count > 0)
             {
-                var obj = this.levelItems[0];
+                var levelItem = this.levelItems[0];
                 this.levelItems.RemoveAt(0);
-                Destroy(obj.gameObject);
+                Destroy(levelItem.gameObject);
             }
         }
 
         private void AddLevel(int level)
         {
-            var obj = Instantiate(levelPrefab, levelContent);
-            obj.gameObject.SetActive(true);
-            obj.level = level;
-            obj.previewImage.texture = AppController.Instance.GetLevelPreview(level, "thumbs_");
-            obj.SetStar(AppController.Instance.GetLevelStars(level));
-            obj.SetUnlocked(AppController.Instance.IsLevelUnlocked(level));
+            var levelItem = Instantiate(levelPrefab, levelContent);
+            levelItem.gameObject.SetActive(true);
+            levelItem.level = level;
+            levelItem.previewImage.texture = AppController.Instance.GetLevelPreview(level, "thumbs_");
+            levelItem.SetStar(AppController.Instance.GetLevelStars(level));
+            levelItem.SetUnlocked(AppController.Instance.IsLevelUnlocked(level));
             // Input stays disabled during the fade so a second tap cannot choose another level
             // mid-transition.
-            obj.onClick = (l) =>
+            levelItem.onClick = (l) =>
             {
                 AppController.Instance.ChooseLevel(l);
                 AlbezaController.Instance.DisableInput();
@@ -122,7 +122,7 @@ namespace Water
                     SceneManager.LoadScene("Game", LoadSceneMode.Additive);
                 });
             };
-            this.levelItems.Add(obj);
+            this.levelItems.Add(levelItem);
         }
 
         public void Home()

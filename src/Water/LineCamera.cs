@@ -34,10 +34,10 @@ namespace Water
             // equals this value, i.e. a square view centred at the origin.
             float orthoSize = targetCamera.orthographicSize * 2;
             // Bounds 2 wide with orthoSize 5 (view 10) on a 512-wide texture gives 102 pixels.
-            var croped = new Texture2D((int)(bounds.size.x / orthoSize * targetCamera.targetTexture.width),
+            var cropped = new Texture2D((int)(bounds.size.x / orthoSize * targetCamera.targetTexture.width),
                 (int)(bounds.size.y / orthoSize * targetCamera.targetTexture.height),
                 TextureFormat.ARGB32, false);
-            croped.filterMode = FilterMode.Point;
+            cropped.filterMode = FilterMode.Point;
 
             // Moves origin-centred world coordinates so the view's lower-left corner is 0: x = -5
             // in a 10-wide view becomes 0.
@@ -47,14 +47,14 @@ namespace Water
             Rect rect = new Rect(
             (targetX / orthoSize) * targetCamera.targetTexture.width,
             (targetY / orthoSize) * targetCamera.targetTexture.height,
-            croped.width, croped.height);
+            cropped.width, cropped.height);
 
             // ReadPixels reads from the active render texture, so it must be set first.
             RenderTexture.active = targetCamera.targetTexture;
-            croped.ReadPixels(rect, 0, 0);
-            croped.Apply();
+            cropped.ReadPixels(rect, 0, 0);
+            cropped.Apply();
 
-            callback(croped);
+            callback(cropped);
         }
     }
 }

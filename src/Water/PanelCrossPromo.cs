@@ -73,7 +73,7 @@ namespace Water
 					return;
 				}
 
-				Rect lastRect = RectToScreenSpace();
+				Rect screenRect = RectToScreenSpace();
 
 				// Initialize
 				if (!initialized) {
@@ -91,19 +91,19 @@ namespace Water
 					if(init) {
 						CrossPromo.Thumbnail.Preload (false);
 						initialized = true;
-						ForceShow (lastRect);
+						ForceShow (screenRect);
 						Debug.Log("Cross Promo initialized");
 					}
 				}
 
 				if (initialized) {
 					// Adjust
-					if (lastRect.x != PanelCrossPromo.lastRect.x ||
-					    lastRect.y != PanelCrossPromo.lastRect.y ||
-					    lastRect.width != PanelCrossPromo.lastRect.width ||
-					    lastRect.height != PanelCrossPromo.lastRect.height ||
+					if (screenRect.x != PanelCrossPromo.lastRect.x ||
+					    screenRect.y != PanelCrossPromo.lastRect.y ||
+					    screenRect.width != PanelCrossPromo.lastRect.width ||
+					    screenRect.height != PanelCrossPromo.lastRect.height ||
 					    !localInitialized) {
-						ForceShow (lastRect);
+						ForceShow (screenRect);
 						Debug.Log("Cross Promo adjusted");
 						localInitialized = true;
 					}
