@@ -549,7 +549,7 @@ namespace Albeza
                 Debug.LogError("------" + iapItems[i].id);
             }
 
-            swrveLauncher = new SwrveLauncher(0, "YOUR_SWRVE_API_KEY",
+            swrveLauncher = new SwrveLauncher(AlbezaSettings.SwrveAppId, AlbezaSettings.SwrveApiKey,
                 new SwrveConfig
                 {
                     PushNotificationEnabled = true, AndroidPushProvider = AndroidPushProvider.GOOGLE_FIREBASE, AndroidPushNotificationTitle = Application.productName
@@ -592,7 +592,7 @@ namespace Albeza
 
             appsFlyerLauncher = new AppsFlyerLauncher("com.bowarrow.stickman", "YOUR_APPSFLYER_DEV_KEY");
             firebaseLauncher = new FirebaseLauncher();
-            appLovinLauncher = new AppLovinLauncher("YOUR_APPLOVIN_SDK_KEY");
+            appLovinLauncher = new AppLovinLauncher(AlbezaSettings.AppLovinSDKKey);
             facebookLauncher = new FacebookLauncher();
 
             AddLauncher(moPubLauncher);

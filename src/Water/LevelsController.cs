@@ -51,8 +51,8 @@ namespace Water
             {
                 var stars = 0;
                 // Chapters hold ten levels each: chapter 3 covers levels 21 to 30.
-                var start = ((chapter - 1) * 10) + 1;
-                var end = chapter * 10;
+                var start = ((chapter - 1) * AppController.LevelsPerChapter) + 1;
+                var end = chapter * AppController.LevelsPerChapter;
                 for (var l = start; l <= end; l++)
                 {
                     stars += AppController.Instance.GetLevelStars(l);
@@ -175,15 +175,15 @@ namespace Water
 
                 ClearLevels();
 
-                var start = ((chapter - 1) * 10) + 1;
-                var end = chapter * 10;
+                var start = ((chapter - 1) * AppController.LevelsPerChapter) + 1;
+                var end = chapter * AppController.LevelsPerChapter;
                 levelText.text = $"LEVEL {start}-{end}";
 
                 var levelCompleted = 0;
                 var stars = 0;
                 // start is advanced by AddLevel(start++), so the star lookup above reads each of
                 // the ten levels in turn.
-                for (var i = 0; i < 10; i++)
+                for (var i = 0; i < AppController.LevelsPerChapter; i++)
                 {
                     var star = AppController.Instance.GetLevelStars(start);
                     if (star > 0)
@@ -199,7 +199,7 @@ namespace Water
                 }
 
                 levelStarText.text = $"{stars}/30";
-                levelCompletedBar.maxValue = 10;
+                levelCompletedBar.maxValue = AppController.LevelsPerChapter;
                 levelCompletedBar.value = levelCompleted;
                 levelCompletedText.text = $"{levelCompleted}/10";
             });
