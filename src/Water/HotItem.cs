@@ -37,7 +37,7 @@ namespace Water
                     go.transform.position = coll.contacts[0].point;
 
                     // The drop is returned to the spawner pool rather than destroyed.
-                    SceneSingleton<Spawner>.Instance.UnSpawn(coll.gameObject.gameObject);
+                    SceneSingleton<Spawner>.Instance.UnSpawn(coll.gameObject);
 
                     // At most one hiss every 0.5 seconds however many drops land.
                     if (Time.time - lastAudioPlayTime >= 0.5f)

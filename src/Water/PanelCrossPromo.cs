@@ -59,8 +59,6 @@ namespace Water
 		// Update is called once per frame
 		void Update ()
 		{
-			bool condition = true;
-
 			// A zero-scaled panel is treated as hidden; showing the thumbnail there would give a
 			// zero-sized rect.
 			if(transform.localScale.x == 0) {
@@ -80,7 +78,7 @@ namespace Water
 					bool init = true;
 					// Without confirmed consent where GDPR applies, or without permission to
 					// preload, initialization is retried every frame until allowed.
-					if(Five.Singleton<Albeza.AlbezaController>.Instance.IsGDPRApplicable == condition && !Five.Singleton<Albeza.AlbezaController>.Instance.IsGDPRConsentConfirmed) {
+					if(Five.Singleton<Albeza.AlbezaController>.Instance.IsGDPRApplicable == true && !Five.Singleton<Albeza.AlbezaController>.Instance.IsGDPRConsentConfirmed) {
 						init = false;
 					}
 

@@ -84,8 +84,7 @@ namespace Water.Flows.Views
 		{
 			panelGame.gameObject.SetActive(true);
 			panelResult.gameObject.SetActive(false);
-			var text        = "Level " + Five.SceneSingleton<GameController>.Instance.CurrentLevel;
-			resultLevelText.text = levelText.text  = text;
+			resultLevelText.text = levelText.text = "Level " + Five.SceneSingleton<GameController>.Instance.CurrentLevel;
 			buttonHintPriceText.text = Five.RemoteVars.Get<int>("hint", "price").ToString();
 
 			// Reset playtime for data cleanliness
