@@ -153,10 +153,10 @@ namespace Player
         }
 
         /// <summary>A canvas with its controller; the fields the scene sets itself are set before the parts are filled.</summary>
-        static T Page<T>(string name, System.Action<T> prefabs = null) where T : Component
+        static T Page<T>(string name, System.Action<T> setup = null) where T : Component
         {
             var page = Canvas(name).gameObject.AddComponent<T>();
-            prefabs?.Invoke(page);
+            setup?.Invoke(page);
             return Fill(page);
         }
 
