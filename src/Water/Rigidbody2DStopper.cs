@@ -36,7 +36,7 @@ namespace Water
 			}
 
 			// Objects that fall below y -9 stop simulating and fire onDisabled once, since the
-			// component disables itself first; an unspawned one is enabled again for its next spawn.
+			// component disables itself first.
 			if(rb.position.y < -9f) {
 				rb.simulated = false;
 				
